@@ -1,0 +1,9 @@
+namespace RenraRa.AllaBex.Devices;
+
+public enum ConnectionState
+{
+    Disconnected,
+    Connecting,
+    Connected,
+    Limited
+}

@@ -1,0 +1,7 @@
+namespace RenraRa.AllaBex.Devices;
+
+public enum DeviceType
+{
+    Physical,
+    Virtual
+}

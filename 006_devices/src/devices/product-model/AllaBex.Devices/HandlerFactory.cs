@@ -1,0 +1,3 @@
+namespace RenraRa.AllaBex.Devices;
+
+public delegate IDeviceOperationHandler HandlerFactory(Type handlerType);

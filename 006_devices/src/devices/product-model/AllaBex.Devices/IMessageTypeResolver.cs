@@ -1,0 +1,6 @@
+namespace RenraRa.AllaBex.Devices;
+
+public interface IMessageTypeResolver
+{
+    Type ResolveMessageType(string operation);
+}

@@ -1,0 +1,6 @@
+namespace RenraRa.AllaBex.Devices;
+
+public interface IOperationRegistry
+{
+    void RegisterOperation(DeviceOperation operation);
+}

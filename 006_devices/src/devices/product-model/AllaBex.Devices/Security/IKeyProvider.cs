@@ -1,0 +1,6 @@
+namespace RenraRa.AllaBex.Devices.Security;
+
+public interface IKeyProvider
+{
+    byte[] GetKey(string identifier);
+}

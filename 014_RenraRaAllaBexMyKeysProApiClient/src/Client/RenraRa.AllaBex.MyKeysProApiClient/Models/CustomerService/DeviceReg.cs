@@ -1,0 +1,13 @@
+using System;
+
+namespace RenraRa.AllaBex.MyKeysProApiClient.Models.CustomerService
+{
+    public class DeviceReg
+    {
+        public Guid BranchId { get; set; }
+
+        public Guid ProductTypeId { get; set; }
+
+        public string SerialNo { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace RenraRa.AllaBex.ServiceModel.WebHooks;
+
+internal static class UriExtensions
+{
+	public static string ToNormalizedUri(this string uri)
+	{
+		return uri.TrimEnd(new char[1] { '/' });
+	}
+
+	public static string ToNormalizedString(this Uri uri)
+	{
+		return uri.ToString().ToNormalizedUri();
+	}
+}
