@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RenraRa.AllaBex.ServiceModel.Swagger;
 
 namespace RenraRa.AllaBex.ServiceModel.ServiceClient
 {

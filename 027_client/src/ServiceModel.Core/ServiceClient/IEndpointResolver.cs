@@ -1,0 +1,9 @@
+using System;
+
+namespace RenraRa.AllaBex.ServiceModel.ServiceClient
+{
+    public interface IEndpointResolver
+    {
+        Uri Resolve(string serviceName);
+    }
+}

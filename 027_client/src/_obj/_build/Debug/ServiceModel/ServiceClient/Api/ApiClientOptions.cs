@@ -1,0 +1,6 @@
+namespace RenraRa.AllaBex.ServiceModel.ServiceClient.Api
+{
+    public class ApiClientOptions
+    {
+    }
+}

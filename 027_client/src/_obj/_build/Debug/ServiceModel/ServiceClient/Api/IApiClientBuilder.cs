@@ -1,0 +1,9 @@
+using RenraRa.AllaBex.ServiceModel.ServiceClient;
+
+namespace RenraRa.AllaBex.ServiceModel.ServiceClient.Api
+{
+    public interface IApiClientBuilder
+    {
+        IApiClientBuilder AddHandler<THandler>() where THandler : IResponseHandler;
+    }
+}
