@@ -31,6 +31,8 @@ namespace RenraRa.AllaBex.Stubs
                 }
                 await next();
             });
+            app.MapMyKeysPro();
+            app.MapGulliverDeviceApi();
 
             return app;
         }

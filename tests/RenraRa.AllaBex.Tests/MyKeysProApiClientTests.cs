@@ -1,0 +1,64 @@
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using RenraRa.AllaBex.MyKeysProApiClient;
+using RenraRa.AllaBex.MyKeysProApiClient.Models.CustomerService;
+using RenraRa.AllaBex.ServiceModel.ServiceClient.Api;
+using Xunit;
+
+namespace RenraRa.AllaBex.Tests
+{
+    public class MyKeysProApiClientTests
+    {
+        private static IMyKeysProApiClient Client(StubServerFixture server, string token = StubServerFixture.Token) =>
+            server.BuildServices(new[] { "MyKeysProApi" }, (services, _) => services.AddMyKeysProApiClient(), token)
+                .GetRequiredService<IMyKeysProApiClient>();
+
+        // Becomes serialNo.RWxDeviceId(), as the program derives it.
+        private static Guid DeviceId(string serialNo) => new Guid(MD5.HashData(Encoding.UTF8.GetBytes(serialNo)));
+
+        [Fact]
+        public async Task BranchesComeBackAsServed()
+        {
+            await using var server = await StubServerFixture.StartAsync();
+
+            var branches = await Client(server).GetBranchBasicInfoAsync();
+
+            var served = JArray.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "branches.json")));
+            Assert.Equal(served.Select(b => ((Guid)b["id"], (string)b["name"])), branches.Select(b => (b.Id, b.Name)));
+        }
+
+        [Fact]
+        public async Task RegistersADeviceOnlyOnce()
+        {
+            await using var server = await StubServerFixture.StartAsync();
+            var client = Client(server);
+            var registration = new DeviceReg
+            {
+                BranchId = (await client.GetBranchBasicInfoAsync())[1].Id,
+                ProductTypeId = Guid.NewGuid(),
+                SerialNo = "RW5A00012345"
+            };
+
+            Assert.False(await client.IsDeviceRegisteredAsync(DeviceId(registration.SerialNo)));
+            await client.RegisterBranchDeviceAsync(registration);
+            Assert.True(await client.IsDeviceRegisteredAsync(DeviceId(registration.SerialNo)));
+
+            var again = await Assert.ThrowsAsync<ApiException>(() => client.RegisterBranchDeviceAsync(registration));
+            Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
+            Assert.Equal("Device RW5A00012345 is already registered.", again.Message);
+        }
+
+        [Fact]
+        public async Task ARequestWithoutATokenIsRefused()
+        {
+            await using var server = await StubServerFixture.StartAsync();
+
+            var refused = await Assert.ThrowsAsync<ApiException>(() => Client(server, token: null).GetBranchBasicInfoAsync());
+
+            Assert.Equal(HttpStatusCode.Unauthorized, refused.StatusCode);
+        }
+    }
+}
