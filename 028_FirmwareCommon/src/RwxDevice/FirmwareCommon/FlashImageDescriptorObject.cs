@@ -24,6 +24,6 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareCommon
 		/// <summary>
 		/// The payload described by this descriptor
 		/// </summary>
-		public object Payload { get; }
+		public dynamic Payload { get; }
 	}
 }

@@ -248,7 +248,7 @@ namespace RenraRa.AllaBex.GulliverPlatformCommon.Dialogs.Windows
                     Array.Copy(privateKeyPasswordBytes, 0, authDetails.PrivateKeyPassword, 0, privateKeyPasswordBytes.Length);
                 }
 
-                var authDetailsBytes = authDetails.ToBytes(StructExtensionMethods.Endianness.LittleEndian);
+                var authDetailsBytes = authDetails.ToBytes(StructExtensionMethods.Endianness.Little);
                 using var sha256Hasher = SHA256.Create();
                 authDetails.sha256 = sha256Hasher.ComputeHash(authDetailsBytes, 0, Marshal.SizeOf(typeof(WPAEnterpriseAuth)) - 32);
             }
