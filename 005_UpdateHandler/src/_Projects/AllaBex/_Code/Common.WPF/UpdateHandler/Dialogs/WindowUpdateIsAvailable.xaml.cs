@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using RenraRa.AllaBex.Common.WPF.UpdateHandler.Resources;
-using RenraRa.AllaBex.ServiceModel.Autonomous;
 
 namespace RenraRa.AllaBex.Common.WPF.UpdateHandler.Dialogs
 {
