@@ -127,7 +127,7 @@ namespace RenraRa.AllaBex.Common.Mutex
                                 {
                                     await Task.Delay(100);
 
-                                    if (waitTimeout != TimeSpan.MaxValue &&
+                                    if (waitTimeout != Timeout.InfiniteTimeSpan &&
                                         stopwatch.Elapsed >= waitTimeout)
                                     {
                                         throw new TimeoutException();

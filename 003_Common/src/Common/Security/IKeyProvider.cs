@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using RenraRa.AllaBex.Devices.Security;
 
 namespace RenraRa.AllaBex.Common.Security
 {

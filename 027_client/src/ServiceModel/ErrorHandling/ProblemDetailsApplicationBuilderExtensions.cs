@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Builder;
+using Hellang.Middleware.ProblemDetails;
 
 namespace RenraRa.AllaBex.ServiceModel.ErrorHandling
 {
