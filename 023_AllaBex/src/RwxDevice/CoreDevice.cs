@@ -161,8 +161,8 @@ namespace RenraRa.AllaBex.RwxDevice
 
             return status?.HardwareInfo.Hardware switch
             {
-                HardwareType.BLERx => KnownProducts.RW5,
-                HardwareType.XIERx => KnownProducts.SmartAerialPlus,
+                HardwareType.RW5 => KnownProducts.RW5,
+                HardwareType.SmartAerialPlus => KnownProducts.SmartAerialPlus,
 
                 _ => default
             };
@@ -508,7 +508,7 @@ namespace RenraRa.AllaBex.RwxDevice
 
         public IDisposable WhenViewReceived(Func<RwxView, Task> handler)
         {
-            return Subscribe(RwxOperation.UIView, view =>
+            return Subscribe<RwxView>(RwxOperation.UIView, view =>
             {
                 // Making sure that all buttons contain non-zero ID
                 view.EnsureButtonIds();

@@ -3,5 +3,6 @@ namespace RenraRa.AllaBex.Devices;
 public enum DeviceType
 {
     Physical,
-    Virtual
+    Virtual,
+    Gulliver
 }

@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using RenraRa.AllaBex.Devices.Runtime;
 
 namespace RenraRa.AllaBex.Devices;
 

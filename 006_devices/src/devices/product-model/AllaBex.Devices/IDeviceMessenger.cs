@@ -1,4 +1,3 @@
-using RenraRa.AllaBex.Devices.Runtime;
 
 namespace RenraRa.AllaBex.Devices;
 

@@ -15,7 +15,7 @@ public sealed class UsbWatcher : UsbWatcherBase {
 
     public UsbWatcher(IDeviceFactory deviceFactory)
         : base(deviceFactory: deviceFactory) {
-        WqlEventQuery query = new WqlEventQuery(queryString: "SELECT * FROM __InstanceCreationEvent WITHIN 1 WHERE TargetInstance ISA 'Win32_PnPEntity'");
+        WqlEventQuery query = new WqlEventQuery(queryOrEventClassName: "SELECT * FROM __InstanceCreationEvent WITHIN 1 WHERE TargetInstance ISA 'Win32_PnPEntity'");
         _eventWatcher = new ManagementEventWatcher(query: query);
         _eventWatcher.EventArrived += (_, e) => {
             var targetInstance = (ManagementBaseObject)e.NewEvent["TargetInstance"];

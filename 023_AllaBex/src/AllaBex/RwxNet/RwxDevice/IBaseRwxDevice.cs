@@ -3,7 +3,7 @@ using RenraRa.AllaBex.RwxDevice.Model;
 
 namespace RenraRa.AllaBex.RwxDevice;
 
-public interface IBaseRwxDevice : IDevice
+public interface IBaseRwxDevice : IDevice, IConnectable
 {
 
     bool IsConnecting { get; }

@@ -1,0 +1,14 @@
+namespace RenraRa.AllaBex.RwxDevice.Model.Session.Messages
+{
+	public class SessionReply
+	{
+	}
+
+	public class SessionError
+	{
+	}
+
+	public class SessionClose
+	{
+	}
+}

@@ -1,0 +1,14 @@
+namespace RenraRa.AllaBex.RwxDevice.Model.UI
+{
+	public class LayoutName
+	{
+	}
+
+	public class HierarchyEntry
+	{
+	}
+
+	public class LanguageDescription
+	{
+	}
+}
