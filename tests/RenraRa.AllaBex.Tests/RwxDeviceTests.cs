@@ -25,6 +25,10 @@ namespace RenraRa.AllaBex.Tests
 
         public void Dispose()
         {
+            foreach (var device in deviceManager.Devices)
+            {
+                device.Dispose();
+            }
             standIn.Dispose();
             services.Dispose();
         }
