@@ -47,7 +47,6 @@ namespace RenraRa.AllaBex.RwxDevice.Model
 	{
 		public const string Bootloader = "Bootloader";
 		public const string Special = "Special";
-		public const string Unknown = "Unknown";
 	}
 
 	public enum DeviceEnvironment

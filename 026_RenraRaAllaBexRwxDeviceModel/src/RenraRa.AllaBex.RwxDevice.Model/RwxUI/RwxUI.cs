@@ -63,7 +63,5 @@ namespace RenraRa.AllaBex.RwxUI.Model
 		public RwxEvent(RwxEvent e) : base(e.Name, e.Value == null ? default(T) : JToken.FromObject(e.Value).ToObject<T>(), e.ViewId)
 		{
 		}
-
-		public new T Value => (T)base.Value;
 	}
 }
