@@ -9,31 +9,13 @@ namespace RenraRa.AllaBex.Tests
 {
     public class FirmwareTests : IDisposable
     {
-        private const string Descriptor = """
-            [ { "Type": "Header", "Payload": { "Version": 3 } },
-              { "Type": "FlashEntry", "Payload": { "Name": "nvdata", "Sectors": 2, "Permissions": "DoubleBufferReadWrite" } } ]
-            """;
-
-        private readonly string folder = Directory.CreateTempSubdirectory().FullName;
-        private readonly Dictionary<string, byte[]> files = new()
-        {
-            ["app.bin"] = RandomNumberGenerator.GetBytes(5000),
-            ["boot.cfg"] = RandomNumberGenerator.GetBytes(100),
-            ["nvdata"] = new byte[2 * FirmwareDefinitions.FLASH_ERASABLE_SECTOR_SIZE],
-        };
+        private readonly FirmwareFolder folder = new();
         private readonly EnvironmentKey key = new();
-
-        public FirmwareTests()
-        {
-            File.WriteAllBytes(Path.Combine(folder, "app.bin"), files["app.bin"]);
-            File.WriteAllBytes(Path.Combine(folder, "boot.cfg"), files["boot.cfg"]);
-            File.WriteAllText(Path.Combine(folder, "image_descriptor.json"), Descriptor);
-        }
 
         public void Dispose()
         {
             key.Ecdsa.Dispose();
-            Directory.Delete(folder, true);
+            folder.Dispose();
         }
 
         [Fact]
@@ -41,11 +23,11 @@ namespace RenraRa.AllaBex.Tests
         {
             var mbr = DefaultMasterBootRecord.GetReleaseMBR();
 
-            var package = await Expander.ExpandImageAsync(mbr, Generator.GenerateImage(folder, mbr), key);
+            var package = await Expander.ExpandImageAsync(mbr, Generator.GenerateImage(folder.Path, mbr), key);
 
             Assert.Equal(3u, package.PackageVersion);
             var expanded = Enumerable.Range(0, package.Count()).Select(package.GetItem);
-            Assert.Equal(files, expanded.ToDictionary(e => e.FileSystemName, e => e.PlainText));
+            Assert.Equal(folder.Files, expanded.ToDictionary(e => e.FileSystemName, e => e.PlainText));
         }
 
         [Theory]
@@ -54,7 +36,7 @@ namespace RenraRa.AllaBex.Tests
         public async Task ChangedImageIsRefused(int offset)
         {
             var mbr = DefaultMasterBootRecord.GetReleaseMBR();
-            var image = Generator.GenerateImage(folder, mbr);
+            var image = Generator.GenerateImage(folder.Path, mbr);
             image[offset] ^= 1;
 
             await Assert.ThrowsAsync<InvalidDataException>(() => Expander.ExpandImageAsync(mbr, image, key));
@@ -64,7 +46,7 @@ namespace RenraRa.AllaBex.Tests
         public async Task SignedImageVerifiesWithTheEnvironmentKey()
         {
             var mbr = DefaultMasterBootRecord.GetReleaseMBR();
-            var image = Generator.GenerateImage(folder, mbr);
+            var image = Generator.GenerateImage(folder.Path, mbr);
             key.Ecdsa.SignData(image, 0, 64, HashAlgorithmName.SHA256).CopyTo(image, 64);
 
             await Expander.ExpandImageAsync(mbr, image, key);

@@ -1,4 +1,5 @@
 using RenraRa.AllaBex.ServiceModel.ServiceClient;
+using RenraRa.AllaBex.MyKeysProTokenProvider;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace RenraRa.AllaBex.ServiceModel.ServiceClient.Api
@@ -29,6 +30,12 @@ namespace RenraRa.AllaBex.ServiceModel.ServiceClient.Api
                     request.AddHandlers(handlers);
                     return Task.CompletedTask;
                 });
+                if (options.UseBearerToken)
+                {
+                    var tokenProvider = provider.GetRequiredService<ITokenProvider>();
+                    client.AddInterceptor(async request =>
+                        request.SetHeader("Authorization", $"Bearer {await tokenProvider.GetTokenAsync()}"));
+                }
                 return ActivatorUtilities.CreateInstance<TImplementation>(provider, client);
             });
             return builder;
