@@ -34,6 +34,7 @@ namespace RenraRa.AllaBex.Stubs
             app.MapMyKeysPro();
             app.MapGulliverDeviceApi();
             app.MapTrustedKey();
+            app.MapObdDeviceService();
 
             return app;
         }

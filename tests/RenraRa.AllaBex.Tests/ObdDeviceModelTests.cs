@@ -58,5 +58,17 @@ namespace RenraRa.AllaBex.Tests
             Assert.Equal("ComponentSecurity length invalid", Assert.Throws<ValidationException>(() => id88.Validate()).Message);
             Assert.Equal("TransponderIds is empty", Assert.Throws<ValidationException>(() => new ID47AndID49ImmoBlock().Validate()).Message);
         }
+
+        [Theory]
+        [InlineData(null, null, true)]
+        [InlineData(true, true, true)]
+        [InlineData(true, false, false)]
+        [InlineData(false, null, false)]
+        public void ProductionTestSucceedsUnlessATestFailed(bool? ftdiInterface, bool? canLoopback, bool success)
+        {
+            var result = new ProductionTestResult { FtdiInterfaceTest = ftdiInterface, CANLoopbackTest = canLoopback };
+
+            Assert.Equal(success, result.Success());
+        }
     }
 }
