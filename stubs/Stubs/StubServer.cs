@@ -33,6 +33,8 @@ namespace RenraRa.AllaBex.Stubs
             });
             app.MapMyKeysPro();
             app.MapGulliverDeviceApi();
+            app.MapTrustedKey();
+            app.MapObdDeviceService();
             app.MapMediaService();
 
             return app;
