@@ -33,6 +33,7 @@ namespace RenraRa.AllaBex.Stubs
             });
             app.MapMyKeysPro();
             app.MapGulliverDeviceApi();
+            app.MapClaimIssuer();
 
             return app;
         }

@@ -16,7 +16,6 @@ using System.Collections.Generic;
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Cryptography.X509Certificates;
 using Microsoft.Extensions.Options;
-using RenraRa.AllaBex.Secrets;
 
 namespace RenraRa.AllaBex.Authentication
 {
@@ -94,7 +93,7 @@ namespace RenraRa.AllaBex.Authentication
     // unbreak the well-known claims in azure
     private static void SetupClaimMappings()
     {
-      var claimMap = JwtSecurityTokenHandler.DefaultInboundClaimTypeMap;
+      var claimMap = Microsoft.IdentityModel.JsonWebTokens.JsonWebTokenHandler.DefaultInboundClaimTypeMap;
       claimMap["emails"] = ClaimTypes.Email;
       claimMap["name"] = ClaimTypes.Name;
       claimMap["ver"] = "http://schemas.microsoft.com/ws/2008/06/identity/claims/version";

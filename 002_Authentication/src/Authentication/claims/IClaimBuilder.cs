@@ -1,0 +1,7 @@
+namespace RenraRa.AllaBex.Authentication
+{
+  public interface IClaimBuilder
+  {
+    IClaimBuilder Add(string type, string value);
+  }
+}

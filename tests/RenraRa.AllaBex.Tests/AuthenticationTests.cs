@@ -1,0 +1,120 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using Microsoft.AspNetCore.Authentication.JwtBearer;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.DependencyInjection;
+using RenraRa.AllaBex.Authentication;
+using RenraRa.AllaBex.Authentication.Authorization.CustomFilters;
+using RenraRa.AllaBex.ServiceModel.ServiceClient;
+using RenraRa.AllaBex.Stubs;
+using Xunit;
+
+namespace RenraRa.AllaBex.Tests
+{
+    /// <summary>
+    /// A web service of the product on 127.0.0.1 that signs its users in with <c>AddJwtBearerAuthentication</c>
+    /// against the stand-in token authority, with the stub server as its claim issuer.
+    /// </summary>
+    public class AuthenticationTests : IAsyncLifetime
+    {
+        private TokenAuthority authority;
+        private StubServerFixture claimIssuer;
+        private WebApplication service;
+        private HttpClient client;
+
+        public async Task InitializeAsync()
+        {
+            authority = await TokenAuthority.StartAsync();
+            claimIssuer = await StubServerFixture.StartAsync();
+            var builder = WebApplication.CreateBuilder();
+            builder.WebHost.UseUrls("http://127.0.0.1:0");
+            builder.Services.AddServiceClient(options => options.Endpoints["ClaimIssuer"] = claimIssuer.Url);
+            builder.Services.AddJwtBearerAuthentication(options =>
+            {
+                options.TokenSources = new Dictionary<string, string> { ["SignIn"] = authority.Url };
+                options.ClaimIssuers = new[] { new ClaimIssuerEndpoint { Name = "ClaimIssuer", Path = "api/claims" } };
+            });
+            // The stand-in authority publishes its keys over plain http.
+            builder.Services.Configure<JwtBearerOptions>("SignIn", options => options.RequireHttpsMetadata = false);
+            builder.Services.AddControllers().AddApplicationPart(typeof(UserController).Assembly);
+            service = builder.Build();
+            service.UseAuthentication();
+            service.UseAuthorization();
+            service.MapControllers();
+            await service.StartAsync();
+            client = new HttpClient { BaseAddress = new Uri(service.Urls.First()) };
+        }
+
+        private string Token(string subject, DateTime expires) => authority.Issue(new Dictionary<string, object>
+        {
+            ["sub"] = subject,
+            ["oid"] = $"oid-{subject}",
+            ["emails"] = new[] { $"{subject}@example.com" },
+            ["name"] = $"User {subject}"
+        }, expires);
+
+        private async Task<HttpResponseMessage> GetAsync(string path, string token, bool noCache = false)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Get, path);
+            request.Headers.Authorization = token == null ? null : new AuthenticationHeaderValue("Bearer", token);
+            request.Headers.CacheControl = noCache ? new CacheControlHeaderValue { NoCache = true } : null;
+            return await client.SendAsync(request);
+        }
+
+        [Fact]
+        public async Task TheUserHasTheTokensClaimsAndThoseOfTheClaimIssuer()
+        {
+            var token = Token("ada", DateTime.UtcNow.AddHours(1));
+            Assert.Equal(HttpStatusCode.Forbidden, (await GetAsync("user", token)).StatusCode);
+
+            using var issuer = new HttpClient { BaseAddress = new Uri(claimIssuer.Url) };
+            issuer.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            (await issuer.PostAsync("api/claims/eula", null)).EnsureSuccessStatusCode();
+
+            // The user's claims are cached until a request asks for them anew.
+            Assert.Equal(HttpStatusCode.Forbidden, (await GetAsync("user", token)).StatusCode);
+            var user = await GetAsync("user", token, noCache: true);
+            Assert.Equal(new[] { "oid-ada", "ada@example.com", "User ada", "True" }, await user.Content.ReadFromJsonAsync<string[]>());
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task ARequestWithoutAValidTokenIsRefused(bool expired)
+        {
+            var token = expired ? Token("ada", DateTime.UtcNow.AddMinutes(-10)) : null;
+
+            Assert.Equal(HttpStatusCode.Unauthorized, (await GetAsync("user", token)).StatusCode);
+        }
+
+        [Theory]
+        [InlineData("user", HttpStatusCode.Forbidden)]
+        [InlineData("user/anonymous", HttpStatusCode.OK)]
+        public async Task AUserWithoutTheAcceptedEulaGetsOnlyAnonymousActions(string path, HttpStatusCode status)
+        {
+            Assert.Equal(status, (await GetAsync(path, Token("bob", DateTime.UtcNow.AddHours(1)))).StatusCode);
+        }
+
+        public async Task DisposeAsync()
+        {
+            client.Dispose();
+            await service.DisposeAsync();
+            await claimIssuer.DisposeAsync();
+            await authority.DisposeAsync();
+        }
+    }
+
+    [ApiController, Route("user"), Authorize, RequireEulaAgreed]
+    public class UserController : ControllerBase
+    {
+        [HttpGet]
+        public string[] Get() => new[] { User.UserId(), User.Email(), User.FullName(), User.GetClaim(ClaimIssuerRoutes.AcceptedEula) };
+
+        [HttpGet("anonymous"), AllowAnonymous]
+        public string Anonymous() => "anonymous";
+    }
+}
