@@ -28,6 +28,7 @@ namespace RenraRa.AllaBex.GulliverEndUserTools.Common
         public delegate Task ShowError(string title, string message);
         public delegate Task ShowMessage(string title, string message);
         public delegate Task ShowWiFiScanResult(WiFiScanResult scan);
+        public delegate Task ShowWiFiSettingsPincode(int? wifiSettingsPin);
         public delegate Task UpdateCompleted();
         public delegate Task UpdateProgress(double value, string? message = null);
         public delegate Task UpdateStarted();
@@ -38,6 +39,7 @@ namespace RenraRa.AllaBex.GulliverEndUserTools.Common
         public event ClearDevice? RaiseClearDevice;
         public event UpdateWifiStatus? RaiseUpdateWifiStatus;
         public event ShowWiFiScanResult? RaiseShowWiFiScanResult;
+        public event ShowWiFiSettingsPincode? RaiseShowWiFiSettingsPincode;
         public event UpdateProgress? RaiseUpdateProgress;
         public event UpdateStarted? RaiseUpdateStarted;
         public event UpdateCompleted? RaiseUpdateCompleted;
@@ -114,7 +116,7 @@ namespace RenraRa.AllaBex.GulliverEndUserTools.Common
                 }
 
                 logger.LogInformation("Device Connected {connectionType}: {hardwareType}, Serial No: {serialNumber}, SW: {applicationType}, v{applicationVersion}",
-                    e.Device.TypeConnection,
+                    e.Device.ConnectionType,
                     info?.HardwareInfo?.Hardware,
                     e.Device.SerialNumber,
                     info?.SoftwareInfo?.ApplicationType,
@@ -193,7 +195,11 @@ namespace RenraRa.AllaBex.GulliverEndUserTools.Common
                 {
                     try
                     {
-                        await ((IRwxDevice)device).SetRegisteredAsync(registered);
+                        DeviceSettings settings = await ((IRwxDevice)device).SetRegisteredAsync(registered);
+                        if (RaiseShowWiFiSettingsPincode != null)
+                        {
+                            await RaiseShowWiFiSettingsPincode(settings.WiFiSettingsPincode);
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -412,6 +418,14 @@ namespace RenraRa.AllaBex.GulliverEndUserTools.Common
             if (SelectedDevice is IRwxDevice rwxDevice)
             {
                 await rwxDevice.WiFiParamsAsync("store", new BlobData(authDetails.ToBytes()), ApplicationClosingCancellation.Token);
+            }
+        }
+
+        public async Task SetWifiSettingsPin(int pin)
+        {
+            if (SelectedDevice is IRwxDevice rwxDevice)
+            {
+                await rwxDevice.SetWiFiSettingsPincode(pin, ApplicationClosingCancellation.Token);
             }
         }
     }

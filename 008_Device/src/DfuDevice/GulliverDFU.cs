@@ -516,7 +516,7 @@ namespace RenraRa.AllaBex.DfuDevice
 			for (byte i = 0; i < layouts.Length; i++)
 			{
 				NamedLayout layout = layouts[i];
-				if (layout.Contains(partition.StartAddress, partition.EndAddress))
+				if (layout.Contains(partition.StartAddress, partition.Size))
 				{
 					offset = partition.StartAddress - (uint)layout.StartAddress;
 					index = i;

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 using RenraRa.AllaBex.Devices;
 using RenraRa.AllaBex.GulliverPlatformCommon.Interfaces;
-using RenraRa.AllaBex.GulliverPlatformCommon.ManagementModels;
+using Dfu;
 using RenraRa.AllaBex.RwxDevice;
 using RenraRa.AllaBex.RwxDevice.FirmwareCommon.Models;
 using RenraRa.AllaBex.RwxDevice.FirmwareGeneration;

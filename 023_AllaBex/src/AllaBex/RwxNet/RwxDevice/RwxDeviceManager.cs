@@ -3,15 +3,23 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using RenraRa.AllaBex.GulliverPlatformCommon.Interfaces;
 
 namespace RenraRa.AllaBex.RwxDevice;
 
 /// <summary>
 /// A thread-safe device manager.
 /// </summary>
-public class RwxDeviceManager : IRwxMutableDeviceManager
+public class RwxDeviceManager : IRwxMutableDeviceManager, IApplicationUIInterface
 {
     private readonly ConcurrentDictionary<Guid, IRwxDevice> devices = new ConcurrentDictionary<Guid, IRwxDevice>();
+
+    public RwxDeviceManager()
+    {
+        IApplicationUIInterface.WindowsList[nameof(RwxDeviceManager)] = this;
+    }
+
+    IRwxDeviceManager IApplicationUIInterface.DeviceManager => this;
 
     /// <summary>
     /// Raised when a device connects.
