@@ -1,11 +1,10 @@
 // Stand-in for the MyKeysPro API: the branches come from Data/branches.json, the device registrations
 // are kept in memory.
 using System.Collections.Concurrent;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using RenraRa.AllaBex.RWxCommon.Extensions;
 
 namespace RenraRa.AllaBex.Stubs
 {
@@ -25,7 +24,7 @@ namespace RenraRa.AllaBex.Stubs
                 {
                     return Results.Problem($"Branch {registration.BranchId} does not exist.", statusCode: StatusCodes.Status400BadRequest);
                 }
-                if (!registrations.TryAdd(DeviceId(registration.SerialNo), registration))
+                if (!registrations.TryAdd(registration.SerialNo.RWxDeviceId(), registration))
                 {
                     return Results.Problem($"Device {registration.SerialNo} is already registered.", statusCode: StatusCodes.Status400BadRequest);
                 }
@@ -38,8 +37,5 @@ namespace RenraRa.AllaBex.Stubs
         private record Branch(Guid Id, string Name);
 
         private record Registration(Guid BranchId, Guid ProductTypeId, string SerialNo);
-
-        // Becomes serialNo.RWxDeviceId(), the device id the product derives from the serial number.
-        private static Guid DeviceId(string serialNo) => new Guid(MD5.HashData(Encoding.UTF8.GetBytes(serialNo)));
     }
 }

@@ -18,9 +18,10 @@ namespace RenraRa.AllaBex.Stubs
         /// <summary>A network in the device's reach; Authentication is "open", "passphrase" or "enterprise".</summary>
         public sealed record Network(string Ssid, string Authentication, string Passphrase = null);
 
-        private readonly PseudoTerminal terminal = new();
-        private readonly Thread reader;
-        private volatile bool running = true;
+        private PseudoTerminal terminal;
+        private Thread reader;
+        private volatile bool running;
+        private bool disposed;
         private MemoryStream wifiParams = new();
         private bool connectFailed;
         private bool rebootingToDfu;
@@ -32,12 +33,14 @@ namespace RenraRa.AllaBex.Stubs
             SerialNumber = digits[(int)hardware] + new string(Enumerable.Range(0, 25).Select(_ => digits[Random.Shared.Next(digits.Length)]).ToArray());
             Hardware = hardware;
             Environment = environment;
-            reader = new Thread(Run) { IsBackground = true, Name = "RWx stand-in " + SerialNumber };
-            reader.Start();
+            Boot();
         }
 
         /// <summary>Raised when the device is told to reboot into DFU, after it has left the serial link.</summary>
         public event Action<RwxDeviceStandIn> RebootToDfu;
+
+        /// <summary>Raised when the device has booted again onto a serial link (at PortName).</summary>
+        public event Action<RwxDeviceStandIn> Booted;
 
         public string PortName => terminal.PortName;
         public string SerialNumber { get; }
@@ -52,8 +55,25 @@ namespace RenraRa.AllaBex.Stubs
         /// <summary>Leaves the serial link, as when the device is unplugged.</summary>
         public void Dispose()
         {
+            disposed = true;
             running = false;
             reader.Join();
+        }
+
+        /// <summary>Boots the application: the device shows up on a new serial link.</summary>
+        internal void Boot()
+        {
+            if (disposed)
+            {
+                return;
+            }
+
+            terminal = new PseudoTerminal();
+            running = true;
+            rebootingToDfu = false;
+            reader = new Thread(Run) { IsBackground = true, Name = "RWx stand-in " + SerialNumber };
+            reader.Start();
+            Booted?.Invoke(this);
         }
 
         private void Run()
@@ -160,7 +180,7 @@ namespace RenraRa.AllaBex.Stubs
             return reply;
         }
 
-        private DeviceStatus Status() => new()
+        internal DeviceStatus Status() => new()
         {
             HardwareInfo = new DeviceHardwareInfo { DeviceId = SerialNumber.RWxDeviceId(), SerialNumber = SerialNumber, Hardware = Hardware },
             SoftwareInfo = new DeviceSoftwareInfo { ApplicationType = "Application", ApplicationVersion = "1.0.0", Environment = Environment },

@@ -1,10 +1,9 @@
 using System.Net;
-using System.Security.Cryptography;
-using System.Text;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using RenraRa.AllaBex.MyKeysProApiClient;
 using RenraRa.AllaBex.MyKeysProApiClient.Models.CustomerService;
+using RenraRa.AllaBex.RWxCommon.Extensions;
 using RenraRa.AllaBex.ServiceModel.ServiceClient.Api;
 using Xunit;
 
@@ -15,9 +14,6 @@ namespace RenraRa.AllaBex.Tests
         private static IMyKeysProApiClient Client(StubServerFixture server, string token = StubServerFixture.Token) =>
             server.BuildServices(new[] { "MyKeysProApi" }, (services, _) => services.AddMyKeysProApiClient(), token)
                 .GetRequiredService<IMyKeysProApiClient>();
-
-        // Becomes serialNo.RWxDeviceId(), as the program derives it.
-        private static Guid DeviceId(string serialNo) => new Guid(MD5.HashData(Encoding.UTF8.GetBytes(serialNo)));
 
         [Fact]
         public async Task BranchesComeBackAsServed()
@@ -39,16 +35,16 @@ namespace RenraRa.AllaBex.Tests
             {
                 BranchId = (await client.GetBranchBasicInfoAsync())[1].Id,
                 ProductTypeId = Guid.NewGuid(),
-                SerialNo = "RW5A00012345"
+                SerialNo = "1A000000000000000000012345"
             };
 
-            Assert.False(await client.IsDeviceRegisteredAsync(DeviceId(registration.SerialNo)));
+            Assert.False(await client.IsDeviceRegisteredAsync(registration.SerialNo.RWxDeviceId()));
             await client.RegisterBranchDeviceAsync(registration);
-            Assert.True(await client.IsDeviceRegisteredAsync(DeviceId(registration.SerialNo)));
+            Assert.True(await client.IsDeviceRegisteredAsync(registration.SerialNo.RWxDeviceId()));
 
             var again = await Assert.ThrowsAsync<ApiException>(() => client.RegisterBranchDeviceAsync(registration));
             Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
-            Assert.Equal("Device RW5A00012345 is already registered.", again.Message);
+            Assert.Equal("Device 1A000000000000000000012345 is already registered.", again.Message);
         }
 
         [Fact]
