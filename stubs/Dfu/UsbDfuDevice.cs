@@ -93,6 +93,10 @@ namespace Dfu
             {
                 throw new ArgumentException("The file is made for another device", nameof(file));
             }
+            if (file.ImagesByAltSetting.Any(image => GetLayout(image.Key).Name != image.Value.Name))
+            {
+                throw new ArgumentException("An image names another memory than its alternate setting's", nameof(file));
+            }
 
             var segments = file.ImagesByAltSetting.SelectMany(image => image.Value.Segments.Cast<dynamic>()
                 .Select(s => (Alt: image.Key, Address: (ulong)s.StartAddress, Data: (byte[])s.Data))).ToList();

@@ -12,7 +12,7 @@ namespace RenraRa.AllaBex.Stubs
 {
     public sealed class RwxDeviceDfuMode
     {
-        public const ulong SecondStageBootloader = 0x08004000;
+        private const ulong SecondStageBootloader = 0x08004000;
         private const ulong DeviceInfo = 0x1FF00000;
         private static readonly TimeSpan Enumeration = TimeSpan.FromSeconds(1.5);
 
