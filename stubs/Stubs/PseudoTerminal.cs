@@ -1,7 +1,8 @@
 // Stand-in for the USB serial port (CDC ACM) that an RWx device shows on the PC: a Linux pseudo-terminal.
 // The device side keeps the master end; the product opens the slave end (/dev/pts/N) with System.IO.Ports.
 // A pseudo-terminal has no modem-control lines, so setting DTR/RTS fails there; a USB serial port accepts
-// them. ModemLines makes System.IO.Ports' native library see the lines accepted on a pseudo-terminal.
+// them. ModemLines makes System.IO.Ports' native library see the lines accepted on a pseudo-terminal, and a
+// port already open busy for a second open, as a USB serial port is even for root (which TIOCEXCL lets through).
 using System.Runtime.InteropServices;
 
 namespace RenraRa.AllaBex.Stubs
@@ -82,7 +83,8 @@ namespace RenraRa.AllaBex.Stubs
     /// </summary>
     internal static class ModemLines
     {
-        private const int ENOTTY = 25, TIOCMGET = 0x5415, TIOCMSET = 0x5418, TIOCM_DTR = 0x002, TIOCM_RTS = 0x004, TIOCM_DSR = 0x100;
+        private const int EBUSY = 16, ENOTTY = 25, TIOCEXCL = 0x540C, TIOCMGET = 0x5415, TIOCMSET = 0x5418, TIOCM_DTR = 0x002, TIOCM_RTS = 0x004, TIOCM_DSR = 0x100;
+        private const uint TIOCGEXCL = 0x80045440;
         private delegate int IoctlHandler(int fd, nuint request, IntPtr argument);
         private static readonly IoctlHandler Handler = Ioctl;
         private static readonly Lazy<bool> Installed = new(Hook);
@@ -91,6 +93,12 @@ namespace RenraRa.AllaBex.Stubs
 
         private static int Ioctl(int fd, nuint request, IntPtr argument)
         {
+            if (request == TIOCEXCL && ioctl(fd, TIOCGEXCL, out int exclusive) == 0 && exclusive != 0)
+            {
+                Marshal.SetLastSystemError(EBUSY);
+                return -1;
+            }
+
             int result = ioctl(fd, request, argument);
             int error = Marshal.GetLastPInvokeError();
             if (result < 0 && error == ENOTTY && request >= TIOCMGET && request <= TIOCMSET)
@@ -159,6 +167,7 @@ namespace RenraRa.AllaBex.Stubs
         }
 
         [DllImport("libc", SetLastError = true)] private static extern int ioctl(int fd, nuint request, IntPtr argument);
+        [DllImport("libc")] private static extern int ioctl(int fd, nuint request, out int value);
         [DllImport("libc")] private static extern int dladdr(IntPtr address, out DlInfo info);
         [DllImport("libc")] private static extern int mprotect(IntPtr address, nuint length, int protection);
     }

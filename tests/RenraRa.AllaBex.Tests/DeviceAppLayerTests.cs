@@ -189,7 +189,7 @@ namespace RenraRa.AllaBex.Tests
             var package = Package();
             await SelectAsync(standIn);
 
-            await layer.UpdateConnectedDevice();
+            await layer.UpdateConnectedDevice().WaitAsync(Timeout);
 
             var mbr = DefaultMasterBootRecord.GetReleaseMBR();
             Assert.Equal(mbr.Serialize(), dfu.Device.Read(mbr["MBR"].StartAddress, 720));
@@ -207,7 +207,7 @@ namespace RenraRa.AllaBex.Tests
             Package();
             await SelectAsync(standIn);
 
-            await layer.UpdateConnectedDevice();
+            await layer.UpdateConnectedDevice().WaitAsync(Timeout);
 
             Assert.Contains("Error: Error during: Installing latest firmware", messages);
             Assert.DoesNotContain("Installation Complete", messages);
@@ -222,7 +222,7 @@ namespace RenraRa.AllaBex.Tests
             var package = Package();
             await SelectAsync(standIn);
 
-            await layer.UpdateConnectedDevice();
+            await layer.UpdateConnectedDevice().WaitAsync(Timeout);
 
             var bootloader = RecoveryBootloader.GetBytes();
             Assert.Equal(bootloader, dfu.Device.Read(0x08000000 + RecoveryBootloader.GetOffset(), bootloader.Length));
