@@ -1,5 +1,6 @@
 // Stand-in for the USB serial port (CDC ACM) that an RWx device shows on the PC: a Linux pseudo-terminal.
-// The device side keeps the master end; the product opens the slave end (/dev/pts/N) with System.IO.Ports.
+// The device side keeps the master end; the product opens the slave end (/dev/pts/N) with System.IO.Ports, through
+// a link named for the device, as a USB serial port's name stays with its device (a freed pts number goes to the next).
 // A pseudo-terminal has no modem-control lines, so setting DTR/RTS fails there; a USB serial port accepts
 // them. ModemLines makes System.IO.Ports' native library see the lines accepted on a pseudo-terminal, and a
 // port already open busy for a second open, as a USB serial port is even for root (which TIOCEXCL lets through).
@@ -12,7 +13,8 @@ namespace RenraRa.AllaBex.Stubs
         private readonly int master;
         private readonly int slave;
 
-        public PseudoTerminal()
+        /// <param name="name">The port's name, a link in the temp folder.</param>
+        public PseudoTerminal(string name)
         {
             ModemLines.Install();
             if (openpty(out master, out slave, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero) != 0)
@@ -24,7 +26,9 @@ namespace RenraRa.AllaBex.Stubs
             tcgetattr(slave, termios);
             cfmakeraw(termios);
             tcsetattr(slave, 0, termios);
-            PortName = Marshal.PtrToStringAnsi(ptsname(master));
+            PortName = Path.Combine(Path.GetTempPath(), name);
+            File.Delete(PortName);
+            File.CreateSymbolicLink(PortName, Marshal.PtrToStringAnsi(ptsname(master)));
         }
 
         public string PortName { get; }
@@ -53,6 +57,7 @@ namespace RenraRa.AllaBex.Stubs
 
         public void Dispose()
         {
+            File.Delete(PortName);
             close(slave);
             close(master);
         }

@@ -68,7 +68,7 @@ namespace RenraRa.AllaBex.Stubs
                 return;
             }
 
-            terminal = new PseudoTerminal();
+            terminal = new PseudoTerminal("ttyRWx" + SerialNumber);
             running = true;
             rebootingToDfu = false;
             reader = new Thread(Run) { IsBackground = true, Name = "RWx stand-in " + SerialNumber };

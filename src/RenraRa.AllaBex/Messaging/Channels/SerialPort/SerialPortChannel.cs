@@ -69,6 +69,8 @@ public class SerialPortChannel : IChannel, IDisposable {
         reading = false;
 
         try {
+            // disposing the stream first drops writes the broken link never takes, which port.Close() would wait for
+            port.BaseStream.Dispose();
             port.Close();
         } catch ( Exception ) {
             // already gone
