@@ -98,10 +98,17 @@ namespace RenraRa.AllaBex.Stubs
 
         private static int Ioctl(int fd, nuint request, IntPtr argument)
         {
-            if (request == TIOCEXCL && ioctl(fd, TIOCGEXCL, out int exclusive) == 0 && exclusive != 0)
+            if (request == TIOCEXCL)
             {
-                Marshal.SetLastSystemError(EBUSY);
-                return -1;
+                lock (Handler) // the check and the claim in one step, for two opens at once
+                {
+                    if (ioctl(fd, TIOCGEXCL, out int exclusive) == 0 && exclusive != 0)
+                    {
+                        Marshal.SetLastSystemError(EBUSY);
+                        return -1;
+                    }
+                    return ioctl(fd, request, argument);
+                }
             }
 
             int result = ioctl(fd, request, argument);
