@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json.Linq;
+using RenraRa.AllaBex.Common.Extensions;
 using RenraRa.AllaBex.RwxDevice.Model;
 using RenraRa.AllaBex.RwxDevice.Model.Wifi;
 using RenraRa.AllaBex.RWxCommon.Extensions;
@@ -278,16 +279,8 @@ namespace RenraRa.AllaBex.Stubs
                 throw new Fault(DeviceError.InvalidParameter);
             }
 
-            var handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
-            try
-            {
-                var auth = Marshal.PtrToStructure<WPAEnterpriseAuth>(handle.AddrOfPinnedObject());
-                KnownNetworks.Add(Encoding.UTF8.GetString(auth.SSID).TrimEnd('\0'));
-            }
-            finally
-            {
-                handle.Free();
-            }
+            var auth = bytes.ToStruct<WPAEnterpriseAuth>(StructExtensionMethods.Endianness.Little);
+            KnownNetworks.Add(Encoding.UTF8.GetString(auth.SSID).TrimEnd('\0'));
         }
 
         private object Power(PowerCode code)
