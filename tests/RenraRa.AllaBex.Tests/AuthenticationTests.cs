@@ -99,6 +99,21 @@ namespace RenraRa.AllaBex.Tests
             Assert.Equal(status, (await GetAsync(path, Token("bob", DateTime.UtcNow.AddHours(1)))).StatusCode);
         }
 
+        [Fact]
+        public async Task AServiceRoutedActionCallsItsServiceWithTheCallersToken()
+        {
+            var token = Token("eve", DateTime.UtcNow.AddHours(1));
+            using var issuer = new HttpClient { BaseAddress = new Uri(claimIssuer.Url) };
+            issuer.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            (await issuer.PostAsync("api/claims/eula", null)).EnsureSuccessStatusCode();
+
+            var response = await GetAsync("gateway/claims", token);
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            var claim = Assert.Single(await response.Content.ReadFromJsonAsync<ClaimSlim[]>());
+            Assert.Equal((claimIssuer.Url + "/", "True"), (claim.Issuer, claim.Value));
+        }
+
         public async Task DisposeAsync()
         {
             client.Dispose();
@@ -116,5 +131,12 @@ namespace RenraRa.AllaBex.Tests
 
         [HttpGet("anonymous"), AllowAnonymous]
         public string Anonymous() => "anonymous";
+    }
+
+    [ServiceRoute("ClaimIssuer", "gateway/claims")]
+    public class GatewayController : Controller
+    {
+        [HttpGet]
+        public Task<ClaimSlim[]> Get(IServiceClient client) => client.GetAsync<ClaimSlim[]>("api/claims");
     }
 }

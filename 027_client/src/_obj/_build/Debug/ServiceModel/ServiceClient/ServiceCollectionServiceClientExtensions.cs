@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.HttpOverrides;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.ModelBinding.Metadata;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Options;
@@ -39,6 +40,7 @@ namespace RenraRa.AllaBex.ServiceModel.ServiceClient
             services.Configure<MvcOptions>(e =>
             {
                 e.Filters.Add<ServiceClientInjector>();
+                e.ModelMetadataDetailsProviders.Add(new ExcludeBindingMetadataProvider(typeof(IServiceClient)));
             });
 
             // configure request interceptors
