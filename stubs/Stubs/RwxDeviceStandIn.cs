@@ -238,7 +238,7 @@ namespace RenraRa.AllaBex.Stubs
             return null; // the outcome comes as a device-initiated status
         }
 
-        /// <summary>"reset" with blocks starts a chunked transfer, without forgets all networks; "store" adds a block.</summary>
+        /// <summary>"reset" starts a chunked transfer; "store" adds a block.</summary>
         private object StoreWiFiParams(JObject request)
         {
             var data = request["data"]?.ToObject<byte[]>() ?? Array.Empty<byte>();
@@ -246,10 +246,6 @@ namespace RenraRa.AllaBex.Stubs
 
             switch ((string)request["op"])
             {
-                case "reset" when blocks == null:
-                    KnownNetworks.Clear();
-                    ConnectedSsid = null;
-                    break;
                 case "reset":
                     wifiParams = new MemoryStream();
                     wifiParams.Write(data);

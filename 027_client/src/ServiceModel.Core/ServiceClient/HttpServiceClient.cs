@@ -27,29 +27,17 @@ namespace RenraRa.AllaBex.ServiceModel.ServiceClient
         public Task<HttpResponseMessage> GetAsync(string uri, RequestOptions options = null) =>
             SendAsync(HttpMethod.Get, uri, null, options);
 
-        public Task<HttpResponseMessage> GetAsync(string uri, RequestInterceptor interceptor) =>
-            GetAsync(uri, RequestOptions.WithInterceptor(interceptor));
-
         public async Task<T> GetAsync<T>(string uri, RequestOptions options = null) =>
             await ReadAsync<T>(await GetAsync(uri, options));
 
         public Task<HttpResponseMessage> PostAsync(string uri, HttpContent content, RequestOptions options = null) =>
             SendAsync(HttpMethod.Post, uri, content, options);
 
-        public Task<HttpResponseMessage> PostAsync(string uri, HttpContent content, RequestInterceptor interceptor) =>
-            PostAsync(uri, content, RequestOptions.WithInterceptor(interceptor));
-
         public async Task<T> PostAsync<T>(string uri, object body) =>
             await ReadAsync<T>(await SendAsync(HttpMethod.Post, uri, JsonContent.FromObject(body), null));
 
-        public async Task<T> PutAsync<T>(string uri, object body) =>
-            await ReadAsync<T>(await SendAsync(HttpMethod.Put, uri, JsonContent.FromObject(body), null));
-
         public async Task<T> PatchAsync<T>(string uri, object body) =>
             await ReadAsync<T>(await SendAsync(HttpMethod.Patch, uri, JsonContent.FromObject(body), null));
-
-        public Task<HttpResponseMessage> DeleteAsync(string uri) =>
-            SendAsync(HttpMethod.Delete, uri, null, null);
 
         private static Task<T> ReadAsync<T>(HttpResponseMessage response) =>
             response.EnsureSuccessStatusCode().ReadContentAsync<T>();

@@ -11,15 +11,11 @@ namespace RenraRa.AllaBex.ServiceModel.ServiceClient
         void AddInterceptor(RequestInterceptor interceptor);
 
         Task<HttpResponseMessage> GetAsync(string uri, RequestOptions options = null);
-        Task<HttpResponseMessage> GetAsync(string uri, RequestInterceptor interceptor);
         Task<T> GetAsync<T>(string uri, RequestOptions options = null);
 
         Task<HttpResponseMessage> PostAsync(string uri, HttpContent content, RequestOptions options = null);
-        Task<HttpResponseMessage> PostAsync(string uri, HttpContent content, RequestInterceptor interceptor);
         Task<T> PostAsync<T>(string uri, object body);
 
-        Task<T> PutAsync<T>(string uri, object body);
         Task<T> PatchAsync<T>(string uri, object body);
-        Task<HttpResponseMessage> DeleteAsync(string uri);
     }
 }

@@ -4,8 +4,8 @@ using RenraRa.AllaBex.RwxDevice;
 namespace RenraRa.AllaBex.GulliverPlatformCommon.Interfaces
 {
     /// <summary>
-    /// The application's windows by name, each with the device manager it shows. This program has one: its
-    /// <see cref="RwxDeviceManager"/>, which enters itself here.
+    /// Gives the application's user interface its devices. <see cref="WindowsList"/> holds the registered
+    /// interfaces by name; each gives the <see cref="IRwxDeviceManager"/> of its devices.
     /// </summary>
     public interface IApplicationUIInterface
     {

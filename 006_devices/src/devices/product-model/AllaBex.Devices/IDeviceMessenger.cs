@@ -1,4 +1,3 @@
-
 namespace RenraRa.AllaBex.Devices;
 
 public interface IDeviceMessenger

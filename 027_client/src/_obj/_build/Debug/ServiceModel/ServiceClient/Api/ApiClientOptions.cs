@@ -11,11 +11,12 @@ namespace RenraRa.AllaBex.ServiceModel.ServiceClient.Api
         public bool UseBearerToken { get; private set; }
 
         /// <summary>
-        /// The MyKeysPro authorization conventions in their plainest form: every request of the client carries the
-        /// bearer token of the registered <see cref="RenraRa.AllaBex.MyKeysProTokenProvider.ITokenProvider"/>
-        /// (the signed-in user's token). The <paramref name="configuration"/> and <paramref name="apiName"/> are
-        /// not read: the one token provider signs in for every API.
+        /// Applies the MyKeysPro authorization conventions: every request of the client carries the bearer token
+        /// of the registered <see cref="RenraRa.AllaBex.MyKeysProTokenProvider.ITokenProvider"/>, the signed-in
+        /// user's token, whatever the API.
         /// </summary>
+        /// <param name="configuration">The application's configuration.</param>
+        /// <param name="apiName">The name of the API the client calls.</param>
         public void UseMkpAuthorizationConventions(IConfiguration configuration, string apiName)
         {
             UseBearerToken = true;
