@@ -57,6 +57,13 @@ namespace RenraRa.AllaBex.Tests
             ["name"] = $"User {subject}"
         }, expires);
 
+        private async Task AcceptEulaAsync(string token)
+        {
+            using var issuer = new HttpClient { BaseAddress = new Uri(claimIssuer.Url) };
+            issuer.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            (await issuer.PostAsync("api/claims/eula", null)).EnsureSuccessStatusCode();
+        }
+
         private async Task<HttpResponseMessage> GetAsync(string path, string token, bool noCache = false)
         {
             var request = new HttpRequestMessage(HttpMethod.Get, path);
@@ -71,9 +78,7 @@ namespace RenraRa.AllaBex.Tests
             var token = Token("ada", DateTime.UtcNow.AddHours(1));
             Assert.Equal(HttpStatusCode.Forbidden, (await GetAsync("user", token)).StatusCode);
 
-            using var issuer = new HttpClient { BaseAddress = new Uri(claimIssuer.Url) };
-            issuer.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            (await issuer.PostAsync("api/claims/eula", null)).EnsureSuccessStatusCode();
+            await AcceptEulaAsync(token);
 
             // The user's claims are cached until a request asks for them anew.
             Assert.Equal(HttpStatusCode.Forbidden, (await GetAsync("user", token)).StatusCode);
@@ -103,9 +108,7 @@ namespace RenraRa.AllaBex.Tests
         public async Task AServiceRoutedActionCallsItsServiceWithTheCallersToken()
         {
             var token = Token("eve", DateTime.UtcNow.AddHours(1));
-            using var issuer = new HttpClient { BaseAddress = new Uri(claimIssuer.Url) };
-            issuer.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            (await issuer.PostAsync("api/claims/eula", null)).EnsureSuccessStatusCode();
+            await AcceptEulaAsync(token);
 
             var response = await GetAsync("gateway/claims", token);
 
