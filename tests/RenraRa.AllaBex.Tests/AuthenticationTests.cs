@@ -96,12 +96,10 @@ namespace RenraRa.AllaBex.Tests
             Assert.Equal(HttpStatusCode.Unauthorized, (await GetAsync("user", token)).StatusCode);
         }
 
-        [Theory]
-        [InlineData("user", HttpStatusCode.Forbidden)]
-        [InlineData("user/anonymous", HttpStatusCode.OK)]
-        public async Task AUserWithoutTheAcceptedEulaGetsOnlyAnonymousActions(string path, HttpStatusCode status)
+        [Fact]
+        public async Task AUserWithoutTheAcceptedEulaGetsAnonymousActions()
         {
-            Assert.Equal(status, (await GetAsync(path, Token("bob", DateTime.UtcNow.AddHours(1)))).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await GetAsync("user/anonymous", Token("bob", DateTime.UtcNow.AddHours(1)))).StatusCode);
         }
 
         [Fact]

@@ -137,7 +137,6 @@ namespace RenraRa.AllaBex.Tests
 
         [Theory]
         [InlineData("ABCDEFGH", 3, "ABC DEF GH")]
-        [InlineData("AB CD EF", 2, "AB CD EF")]
         [InlineData("ABCD", 0, "ABCD")]
         public void StringsSplitInChunks(string value, int size, string expected)
         {

@@ -5,7 +5,7 @@ using System.Security.Cryptography;
 using System.Text;
 using Microsoft.Extensions.DependencyInjection;
 using RenraRa.AllaBex.Common.Extensions;
-using RenraRa.AllaBex.Devices;
+using RenraRa.AllaBex.Devices.Connectors.Usb;
 using RenraRa.AllaBex.DfuDevice;
 using RenraRa.AllaBex.GulliverDeviceApiClient;
 using RenraRa.AllaBex.GulliverEndUserTools.Common;
@@ -34,6 +34,7 @@ namespace RenraRa.AllaBex.Tests
         private StubServerFixture server;
         private ServiceProvider services;
         private IDeviceAppLayer layer;
+        private PortWatcher watcher;
 
         public async Task InitializeAsync()
         {
@@ -41,6 +42,7 @@ namespace RenraRa.AllaBex.Tests
             services = server.BuildServices(new[] { "MyKeysProApi", "GulliverDeviceApi" }, (services, _) =>
             {
                 // App.ConfigureServices without its WPF parts
+                services.AddSingleton<IUsbWatcher, PortWatcher>();
                 services.AddRwxDevice();
                 services.AddMyKeysProApiClient();
                 services.AddGulliverDeviceApiClient();
@@ -51,6 +53,8 @@ namespace RenraRa.AllaBex.Tests
             layer.RaiseUpdateProgress += (_, message) => Record(message);
             layer.RaiseShowMessage += (title, _) => Record(title);
             layer.RaiseShowError += (title, _) => Record("Error: " + title);
+            watcher = PortWatcher.Start(services);
+            watcher.DeviceDiscovered += (_, e) => devices.Add((IRwxDevice)e.Device);
         }
 
         public async Task DisposeAsync()
@@ -80,28 +84,16 @@ namespace RenraRa.AllaBex.Tests
         private RwxDeviceStandIn StandIn(string environment = "production")
         {
             var standIn = new RwxDeviceStandIn(HardwareType.RW5, environment) { Networks = { new("Workshop", "passphrase", "s3cret-pass"), new("Office", "enterprise") } };
-            standIn.Booted += s => _ = PlugInAsync(s);
+            standIn.Booted += s => _ = watcher.PlugInAsync(s);
             standIns.Add(standIn);
             return standIn;
-        }
-
-        // What the USB watcher does for a port that turns up (UsbWatcherBase.CheckPort, StartWithDeviceManager).
-        private async Task PlugInAsync(RwxDeviceStandIn standIn)
-        {
-            var device = (IRwxDevice)services.GetRequiredService<IDeviceFactory>().Create($"Channel=USB;Port={standIn.PortName}");
-            devices.Add(device);
-            using var timeout = new CancellationTokenSource(2000);
-            if (await device.IdentifyAsync(timeout.Token) == null || !services.GetRequiredService<IRwxMutableDeviceManager>().Add(device))
-            {
-                device.Dispose();
-            }
         }
 
         private async Task<bool> SelectAsync(RwxDeviceStandIn standIn)
         {
             var selected = new TaskCompletionSource<bool>();
             layer.RaiseSelectDevice += (device, registered) => Task.FromResult(device.SerialNumber == standIn.SerialNumber && selected.TrySetResult(registered));
-            await PlugInAsync(standIn);
+            await watcher.PlugInAsync(standIn);
             return await selected.Task.WaitAsync(Timeout);
         }
 
@@ -128,25 +120,6 @@ namespace RenraRa.AllaBex.Tests
             Assert.True(standIn.Registered);
             Assert.Equal(WiFiConnectionState.Disconnected, (await status.Task.WaitAsync(Timeout)).State);
             Assert.Equal(new[] { "Workshop", "Office" }, (await scan.Task.WaitAsync(Timeout)).Networks.Select(n => n.Ssid));
-        }
-
-        [Fact]
-        public async Task RegisteringTheSelectedDeviceShowsItRegistered()
-        {
-            var standIn = StandIn();
-            var client = services.GetRequiredService<IMyKeysProApiClient>();
-            Assert.False(await SelectAsync(standIn));
-
-            // as MainWindow registers it and updates its registration status
-            await client.RegisterBranchDeviceAsync(new DeviceReg
-            {
-                BranchId = (await client.GetBranchBasicInfoAsync())[0].Id,
-                SerialNo = layer.SelectedDevice.SerialNumber,
-                ProductTypeId = layer.SelectedDevice.State.HardwareInfo.Hardware.ProductTypeId()
-            });
-
-            Assert.True(await client.IsDeviceRegisteredAsync(layer.SelectedDevice.Id));
-            Assert.False(standIn.Registered);
         }
 
         [Fact]

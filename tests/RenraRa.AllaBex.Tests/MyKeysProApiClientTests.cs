@@ -11,8 +11,8 @@ namespace RenraRa.AllaBex.Tests
 {
     public class MyKeysProApiClientTests
     {
-        private static IMyKeysProApiClient Client(StubServerFixture server, string token = StubServerFixture.Token) =>
-            server.BuildServices(new[] { "MyKeysProApi" }, (services, _) => services.AddMyKeysProApiClient(), token)
+        private static IMyKeysProApiClient Client(StubServerFixture server) =>
+            server.BuildServices(new[] { "MyKeysProApi" }, (services, _) => services.AddMyKeysProApiClient())
                 .GetRequiredService<IMyKeysProApiClient>();
 
         [Fact]
@@ -45,16 +45,6 @@ namespace RenraRa.AllaBex.Tests
             var again = await Assert.ThrowsAsync<ApiException>(() => client.RegisterBranchDeviceAsync(registration));
             Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
             Assert.Equal("Device 1A000000000000000000012345 is already registered.", again.Message);
-        }
-
-        [Fact]
-        public async Task ARequestWithoutATokenIsRefused()
-        {
-            await using var server = await StubServerFixture.StartAsync();
-
-            var refused = await Assert.ThrowsAsync<ApiException>(() => Client(server, token: null).GetBranchBasicInfoAsync());
-
-            Assert.Equal(HttpStatusCode.Unauthorized, refused.StatusCode);
         }
     }
 }

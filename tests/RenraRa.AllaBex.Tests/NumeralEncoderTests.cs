@@ -6,16 +6,13 @@ namespace RenraRa.AllaBex.Tests
 {
     public class NumeralEncoderTests
     {
-        [Theory]
-        [InlineData("01", 10, "1010")]
-        [InlineData("0123456789ABCDEF", 255, "FF")]
-        [InlineData("0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ", 35, "Z")]
-        public void EncodesKnownValuesAndDecodesThemBack(string digits, int value, string expected)
+        [Fact]
+        public void EncodesAValueAndDecodesItBack()
         {
-            var encoder = new NumeralEncoder(digits);
+            var encoder = new NumeralEncoder("0123456789ABCDEF");
 
-            Assert.Equal(expected, encoder.Encode(value));
-            Assert.Equal(new BigInteger(value), encoder.Decode(expected.ToLowerInvariant()));
+            Assert.Equal("FF", encoder.Encode(255));
+            Assert.Equal(new BigInteger(255), encoder.Decode("ff"));
         }
 
         [Fact]

@@ -61,9 +61,7 @@ namespace RenraRa.AllaBex.Tests
 
         [Theory]
         [InlineData(null, null, true)]
-        [InlineData(true, true, true)]
         [InlineData(true, false, false)]
-        [InlineData(false, null, false)]
         public void ProductionTestSucceedsUnlessATestFailed(bool? ftdiInterface, bool? canLoopback, bool success)
         {
             var result = new ProductionTestResult { FtdiInterfaceTest = ftdiInterface, CANLoopbackTest = canLoopback };

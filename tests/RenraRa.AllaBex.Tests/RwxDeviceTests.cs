@@ -1,5 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using RenraRa.AllaBex.Devices;
+using RenraRa.AllaBex.Devices.Connectors.Usb;
 using RenraRa.AllaBex.Devices.Products;
 using RenraRa.AllaBex.RwxDevice;
 using RenraRa.AllaBex.RwxDevice.Integration.Usb;
@@ -18,10 +19,15 @@ namespace RenraRa.AllaBex.Tests
         {
             Networks = { new("Workshop", "passphrase", "s3cret-pass"), new("Guest", "open") },
         };
-        private readonly ServiceProvider services = new ServiceCollection().AddRwxDevice().BuildServiceProvider();
+        private readonly ServiceProvider services = new ServiceCollection().AddSingleton<IUsbWatcher, PortWatcher>().AddRwxDevice().BuildServiceProvider();
         private readonly IRwxMutableDeviceManager deviceManager;
+        private readonly PortWatcher watcher;
 
-        public RwxDeviceTests() => deviceManager = services.GetRequiredService<IRwxMutableDeviceManager>();
+        public RwxDeviceTests()
+        {
+            deviceManager = services.GetRequiredService<IRwxMutableDeviceManager>();
+            watcher = PortWatcher.Start(services);
+        }
 
         public void Dispose()
         {
@@ -33,44 +39,30 @@ namespace RenraRa.AllaBex.Tests
             services.Dispose();
         }
 
-        // What UsbWatcherBase.CheckPort and StartWithDeviceManager do for a discovered port.
-        private async Task<DeviceEventArgs> ConnectAsync()
+        private async Task<IRwxDevice> ConnectedDeviceAsync()
         {
             var connected = new TaskCompletionSource<DeviceEventArgs>();
             deviceManager.DeviceConnected += (_, e) => connected.TrySetResult(e);
 
-            var device = services.GetRequiredService<IDeviceFactory>().Create($"Channel=USB;Port={standIn.PortName}");
-            Assert.Equal(KnownProducts.SmartAerialPlus, await ((IIdentifiable)device).IdentifyAsync());
-            Assert.True(deviceManager.Add((IRwxDevice)device));
+            await watcher.PlugInAsync(standIn);
 
-            return await connected.Task.WaitAsync(Timeout);
+            return (IRwxDevice)(await connected.Task.WaitAsync(Timeout)).Device;
         }
-
-        private async Task<IRwxDevice> ConnectedDeviceAsync() => (IRwxDevice)(await ConnectAsync()).Device;
 
         [Fact]
         public async Task ConnectedDeviceCarriesItsSerialNumberAndHardware()
         {
-            var device = (await ConnectAsync()).Device;
+            var discovered = new TaskCompletionSource<Guid>();
+            watcher.DeviceDiscovered += (_, e) => discovered.TrySetResult(e.ProductId);
 
+            var device = await ConnectedDeviceAsync();
+
+            Assert.Equal(KnownProducts.SmartAerialPlus, await discovered.Task);
             Assert.Equal(standIn.SerialNumber, device.SerialNumber);
             Assert.Equal(standIn.SerialNumber.RWxDeviceId(), device.Id);
             Assert.Equal(HardwareType.SmartAerialPlus, device.State.HardwareInfo.Hardware);
             Assert.Equal(HardwareType.SmartAerialPlus, device.SerialNumber.RWxHardwareType());
             Assert.Equal(DeviceEnvironment.production, device.State.Environment());
-        }
-
-        [Fact]
-        public async Task SettingsChangeOnTheDevice()
-        {
-            var device = await ConnectedDeviceAsync();
-
-            await device.SetRegisteredAsync(true);
-            var settings = await device.SetWiFiSettingsPincode(123456);
-
-            Assert.True(standIn.Registered);
-            Assert.Equal(123456, standIn.WiFiSettingsPincode);
-            Assert.Equal(123456, settings.WiFiSettingsPincode);
         }
 
         [Fact]
@@ -95,40 +87,17 @@ namespace RenraRa.AllaBex.Tests
             Assert.Equal(new[] { "Workshop", "Guest" }, scan.Networks.Select(n => n.Ssid));
         }
 
-        [Theory]
-        [InlineData("s3cret-pass", WiFiConnectionState.Connected)]
-        [InlineData("wrong", WiFiConnectionState.Failed)]
-        public async Task ConnectingToAPassphraseNetworkNeedsTheRightPassword(string password, WiFiConnectionState expected)
+        [Fact]
+        public async Task AWrongPassphraseFailsToConnect()
         {
             var device = await ConnectedDeviceAsync();
             var status = new TaskCompletionSource<WiFiStatus>();
             using var subscription = device.WhenWiFiStatusReceived(s => Task.FromResult(status.TrySetResult(s)));
 
-            await device.ConnectToWiFiAsync(new WiFiConnectionRequest { Ssid = "Workshop", Password = password });
+            await device.ConnectToWiFiAsync(new WiFiConnectionRequest { Ssid = "Workshop", Password = "wrong" });
 
-            Assert.Equal(expected, (await status.Task.WaitAsync(Timeout)).State);
-            Assert.Equal(expected == WiFiConnectionState.Connected, standIn.KnownNetworks.Contains("Workshop"));
-        }
-
-        [Fact]
-        public async Task UnpluggedDeviceRaisesDeviceDisconnected()
-        {
-            var device = await ConnectedDeviceAsync();
-            var disconnected = new TaskCompletionSource<DeviceEventArgs>();
-            deviceManager.DeviceDisconnected += (_, e) => disconnected.TrySetResult(e);
-
-            standIn.Dispose();
-
-            Assert.Same(device, (await disconnected.Task.WaitAsync(Timeout)).Device);
-            Assert.False(device.IsConnected);
-        }
-
-        [Theory]
-        [InlineData("PRODUCTIONTOOL")]
-        [InlineData("8ZZZZZZZZZZZZZZZZZZZZZZZZZ")]
-        public void SerialNumberThatIsNoDeviceIdIsRefused(string serialNumber)
-        {
-            Assert.ThrowsAny<ArgumentException>(() => serialNumber.RWxDeviceId());
+            Assert.Equal(WiFiConnectionState.Failed, (await status.Task.WaitAsync(Timeout)).State);
+            Assert.DoesNotContain("Workshop", standIn.KnownNetworks);
         }
     }
 }

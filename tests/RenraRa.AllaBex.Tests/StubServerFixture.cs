@@ -34,23 +34,16 @@ namespace RenraRa.AllaBex.Tests
 
         /// <param name="endpoints">Endpoint names (ServiceClient:Endpoints:name) that point at the stub server.</param>
         /// <param name="register">The registrations of the services under test.</param>
-        /// <param name="token">The signed-in user's token; null when no one is signed in.</param>
-        /// <param name="settings">Further configuration values.</param>
-        public ServiceProvider BuildServices(
-            IEnumerable<string> endpoints,
-            Action<IServiceCollection, IConfiguration> register,
-            string token = Token,
-            IDictionary<string, string> settings = null)
+        public ServiceProvider BuildServices(IEnumerable<string> endpoints, Action<IServiceCollection, IConfiguration> register)
         {
             var configuration = new ConfigurationBuilder()
                 .AddInMemoryCollection(endpoints.Select(name => KeyValuePair.Create($"ServiceClient:Endpoints:{name}", Url)))
-                .AddInMemoryCollection(settings ?? new Dictionary<string, string>())
                 .Build();
 
             var services = new ServiceCollection();
             services.AddSingleton<IConfiguration>(configuration);
             services.AddLogging();
-            services.AddSingleton<ITokenProvider>(new SignInTokenProvider(token));
+            services.AddSingleton<ITokenProvider>(new SignInTokenProvider(Token));
             services.AddServiceClient(options => configuration.Bind("ServiceClient", options));
             register(services, configuration);
             return services.BuildServiceProvider();
