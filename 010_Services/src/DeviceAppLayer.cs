@@ -101,47 +101,59 @@ namespace RenraRa.AllaBex.GulliverEndUserTools.Common
 
         private async void OnDeviceConnected(object? sender, DeviceEventArgs e)
         {
-            if(e.Device is IRwxDevice temp)
+            try
             {
-                await temp.GetStatusAsync();
-            }
-
-            if(e.Device is not null)
-            {
-                DeviceStatus? info = e.Device.State;
-
-                if (selectedDevice == null)
+                if(e.Device is IRwxDevice temp)
                 {
-                    await SetSelectedDevice(e.Device);
+                    await temp.GetStatusAsync();
                 }
 
-                logger.LogInformation("Device Connected {connectionType}: {hardwareType}, Serial No: {serialNumber}, SW: {applicationType}, v{applicationVersion}",
-                    e.Device.ConnectionType,
-                    info?.HardwareInfo?.Hardware,
-                    e.Device.SerialNumber,
-                    info?.SoftwareInfo?.ApplicationType,
-                    info?.SoftwareInfo?.ApplicationVersion
-                    );
-            }
-
-            if(e.Device is IRwxDevice rwxDevice)
-            {
-                rwxDevice.WhenWiFiStatusReceived(async (status) =>
-                {   
-                    RefreshWifiNetworks();
-                    if(RaiseUpdateWifiStatus != null)
-                    {
-                        await RaiseUpdateWifiStatus(status);
-                    }
-                }).DisposeWith(disposables);
-
-                rwxDevice.WhenWiFiScanResultReceived(async (scan) =>
+                if(e.Device is not null)
                 {
-                    if(RaiseShowWiFiScanResult != null)
+                    DeviceStatus? info = e.Device.State;
+
+                    if (selectedDevice == null)
                     {
-                        await RaiseShowWiFiScanResult(scan);
+                        await SetSelectedDevice(e.Device);
                     }
-                }).DisposeWith(disposables);
+
+                    logger.LogInformation("Device Connected {connectionType}: {hardwareType}, Serial No: {serialNumber}, SW: {applicationType}, v{applicationVersion}",
+                        e.Device.ConnectionType,
+                        info?.HardwareInfo?.Hardware,
+                        e.Device.SerialNumber,
+                        info?.SoftwareInfo?.ApplicationType,
+                        info?.SoftwareInfo?.ApplicationVersion
+                        );
+                }
+
+                // only the selected device's WiFi is shown
+                if(e.Device is IRwxDevice rwxDevice && rwxDevice == selectedDevice)
+                {
+                    rwxDevice.WhenWiFiStatusReceived(async (status) =>
+                    {   
+                        RefreshWifiNetworks();
+                        if(RaiseUpdateWifiStatus != null)
+                        {
+                            await RaiseUpdateWifiStatus(status);
+                        }
+                    }).DisposeWith(disposables);
+
+                    rwxDevice.WhenWiFiScanResultReceived(async (scan) =>
+                    {
+                        if(RaiseShowWiFiScanResult != null)
+                        {
+                            await RaiseShowWiFiScanResult(scan);
+                        }
+                    }).DisposeWith(disposables);
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.LogError(ex, "Exception on connection of {serialNumber}", e.Device?.SerialNumber);
+                if (RaiseShowError != null)
+                {
+                    await RaiseShowError("Device Error", ex.Message);
+                }
             }
         }
 
@@ -171,6 +183,12 @@ namespace RenraRa.AllaBex.GulliverEndUserTools.Common
             if (deviceSelectionLock != null) await deviceSelectionLock.WaitAsync();
             try
             {
+                // another device connecting at the same time may have been selected meanwhile
+                if (selectedDevice != null)
+                {
+                    return;
+                }
+
                 Guid deviceId;
                 try
                 {
@@ -271,7 +289,7 @@ namespace RenraRa.AllaBex.GulliverEndUserTools.Common
                     CancellationTokenSource bootloaderInstallCTS = CancellationTokenSource.CreateLinkedTokenSource(
                         ApplicationClosingCancellation.Token,
                         new CancellationTokenSource(TimeSpan.FromMinutes(5)).Token);
-                    await BasicDfuOperation.WriteBootloader(selectedDevice.SerialNumber, RecoveryBootloader.GetBytes(), RecoveryBootloader.GetOffset(), bootloaderInstallCTS.Token, async (_, e) =>
+                    await BasicDfuOperation.WriteBootloader(serialNumber, RecoveryBootloader.GetBytes(), RecoveryBootloader.GetOffset(), bootloaderInstallCTS.Token, async (_, e) =>
                     {
                         if (RaiseUpdateProgress != null)
                         {

@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Security.Claims;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Builder;
@@ -37,6 +38,7 @@ namespace RenraRa.AllaBex.Tests
             {
                 options.TokenSources = new Dictionary<string, string> { ["SignIn"] = authority.Url };
                 options.ClaimIssuers = new[] { new ClaimIssuerEndpoint { Name = "ClaimIssuer", Path = "api/claims" } };
+                options.Audience = "device-setup";
             });
             // The stand-in authority publishes its keys over plain http.
             builder.Services.Configure<JwtBearerOptions>("SignIn", options => options.RequireHttpsMetadata = false);
@@ -49,9 +51,10 @@ namespace RenraRa.AllaBex.Tests
             client = new HttpClient { BaseAddress = new Uri(service.Urls.First()) };
         }
 
-        private string Token(string subject, DateTime expires) => authority.Issue(new Dictionary<string, object>
+        private string Token(string subject, DateTime expires, string audience = "device-setup") => authority.Issue(new Dictionary<string, object>
         {
             ["sub"] = subject,
+            ["aud"] = audience,
             ["oid"] = $"oid-{subject}",
             ["emails"] = new[] { $"{subject}@example.com" },
             ["name"] = $"User {subject}"
@@ -86,20 +89,50 @@ namespace RenraRa.AllaBex.Tests
             Assert.Equal(new[] { "oid-ada", "ada@example.com", "User ada", "True" }, await user.Content.ReadFromJsonAsync<string[]>());
         }
 
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public async Task ARequestWithoutAValidTokenIsRefused(bool expired)
+        [Fact]
+        public async Task ClaimsMissedWhileTheClaimIssuerIsDownAreAskedForAgain()
         {
-            var token = expired ? Token("ada", DateTime.UtcNow.AddMinutes(-10)) : null;
+            var token = Token("cy", DateTime.UtcNow.AddHours(1));
+            var url = claimIssuer.Url;
+            await claimIssuer.DisposeAsync();
+            Assert.Equal(HttpStatusCode.Forbidden, (await GetAsync("user", token)).StatusCode);
+
+            claimIssuer = await StubServerFixture.StartAsync($"--urls={url}");
+            await AcceptEulaAsync(token);
+
+            Assert.Equal(HttpStatusCode.OK, (await GetAsync("user", token)).StatusCode);
+        }
+
+        [Theory]
+        [InlineData("none")]
+        [InlineData("expired")]
+        [InlineData("another audience")]
+        public async Task ARequestWithoutAValidTokenIsRefused(string fault)
+        {
+            var token = fault switch
+            {
+                "expired" => Token("ada", DateTime.UtcNow.AddMinutes(-10)),
+                "another audience" => Token("ada", DateTime.UtcNow.AddHours(1), "another-app"),
+                _ => null
+            };
 
             Assert.Equal(HttpStatusCode.Unauthorized, (await GetAsync("user", token)).StatusCode);
         }
 
-        [Fact]
-        public async Task AUserWithoutTheAcceptedEulaGetsAnonymousActions()
+        [Theory]
+        [InlineData("user/anonymous")]
+        [InlineData("open")]
+        public async Task AUserWithoutTheAcceptedEulaGetsAnonymousActions(string path)
         {
-            Assert.Equal(HttpStatusCode.OK, (await GetAsync("user/anonymous", Token("bob", DateTime.UtcNow.AddHours(1)))).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await GetAsync(path, Token("bob", DateTime.UtcNow.AddHours(1)))).StatusCode);
+        }
+
+        [Fact]
+        public void AFullNameIsMadeOfTheGivenNameAndSurname()
+        {
+            var user = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.GivenName, "Ada"), new Claim(ClaimTypes.Surname, "Lovelace") }));
+
+            Assert.Equal("Ada Lovelace", user.FullName());
         }
 
         [Fact]
@@ -132,6 +165,13 @@ namespace RenraRa.AllaBex.Tests
 
         [HttpGet("anonymous"), AllowAnonymous]
         public string Anonymous() => "anonymous";
+    }
+
+    [ApiController, Route("open"), AllowAnonymous, RequireEulaAgreed]
+    public class OpenController : ControllerBase
+    {
+        [HttpGet]
+        public string Get() => "open";
     }
 
     [ServiceRoute("ClaimIssuer", "gateway/claims")]

@@ -67,10 +67,14 @@ namespace RenraRa.AllaBex.Tests
             var first = await factory.CreateAndAcquireMutexAsync("update", TimeSpan.FromSeconds(15));
             var second = factory.Create("update");
 
+            // the holder keeps its lease past the lease's duration
+            await Task.Delay(TimeSpan.FromSeconds(17));
             Assert.False(await second.TryAcquireAsync(TimeSpan.FromSeconds(15), TimeSpan.Zero, new CancellationTokenSource(1000).Token));
             await first.ReleaseAsync();
             Assert.True(await second.TryAcquireAsync(TimeSpan.FromSeconds(15), TimeSpan.FromSeconds(20), CancellationToken.None));
             await second.ReleaseAsync();
+            Assert.True(await first.TryAcquireAsync(TimeSpan.FromSeconds(15), TimeSpan.Zero, CancellationToken.None));
+            await first.ReleaseAsync();
         }
 
         [Theory]
@@ -125,7 +129,7 @@ namespace RenraRa.AllaBex.Tests
         }
 
         [Fact]
-        public void ConversionRoundTripsBase64AndIp()
+        public void ConversionConvertsBase64IpAndLongs()
         {
             Assert.Equal(0xA1Bu, Conversion.HexStringToUint("0xA1B"));
             Assert.Equal("Ulc1IMKj", Conversion.Base64Encode("RW5 £"));
@@ -133,6 +137,7 @@ namespace RenraRa.AllaBex.Tests
             Assert.Equal(0xC0A80001u, Conversion.IPStringToUint("192.168.0.1"));
             Assert.Equal("192.168.0.1", Conversion.IPUintToString(0xC0A80001));
             Assert.Null(Conversion.IPStringToUint("not an ip"));
+            Assert.Equal(new ulong[] { 0, 0x0201 }, Conversion.ByteArrToULongArr(new byte[] { 1, 2 }));
         }
 
         [Theory]

@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
+using Dfu;
 using Microsoft.Extensions.DependencyInjection;
 using RenraRa.AllaBex.Common.Extensions;
 using RenraRa.AllaBex.Devices.Connectors.Usb;
@@ -201,6 +202,35 @@ namespace RenraRa.AllaBex.Tests
             Assert.Equal(bootloader, dfu.Device.Read(0x08000000 + RecoveryBootloader.GetOffset(), bootloader.Length));
             Assert.Equal(package, dfu.Device.Read(DefaultMasterBootRecord.GetReleaseMBR().FindMetadataPartition().StartAddress, package.Length));
             Assert.Equal(new[] { "Downloading Data", "Updating Bootloader", "Installing Firmware", "Installation complete", "Installation Complete" }, messages.Distinct());
+        }
+
+        [Fact]
+        public async Task ADeviceConnectingWhileMyKeysProIsDownShowsAnError()
+        {
+            var standIn = StandIn();
+            var error = new TaskCompletionSource<string>();
+            layer.RaiseShowError += (title, _) => Task.FromResult(error.TrySetResult(title));
+            await server.DisposeAsync();
+
+            await watcher.PlugInAsync(standIn);
+
+            Assert.Equal("Device Error", await error.Task.WaitAsync(Timeout));
+        }
+
+        [Fact]
+        public async Task DfuOperationsFailWithoutTheDeviceOrOutsideItsMemory()
+        {
+            var absent = new GulliverDFU("RW5-ABSENT", null);
+            for (var attempt = 0; attempt < 2; attempt++)
+            {
+                await Assert.ThrowsAsync<IOException>(() => absent.ReadBytes("SerialFlash", 1, default).WaitAsync(Timeout));
+            }
+
+            new SimulatedDfuDevice("DFU-TEST", "@Internal Flash /0x08000000/04*08Kg").Attach();
+            var device = await DfuDeviceManager.WaitDFU("DFU-TEST", true, new CancellationTokenSource(Timeout).Token);
+
+            await Assert.ThrowsAsync<GulliverDFU.DfuException>(() => device.WriteBytes("Internal Flash", new byte[16 * 1024], default, 24 * 1024));
+            await device.Reboot(default);
         }
 
         [Fact]

@@ -38,5 +38,26 @@ namespace RenraRa.AllaBex.Tests
 
             await Assert.ThrowsAsync<InvalidDataException>(() => Expander.ExpandImageAsync(mbr, image, null));
         }
+
+        [Fact]
+        public void AFileNameTooLongForTheMetadataIsRefused()
+        {
+            File.WriteAllBytes(Path.Combine(folder.Path, new string('n', 31) + ".bin"), new byte[10]);
+
+            Assert.Throws<InvalidDataException>(() => Generator.GenerateImage(folder.Path, DefaultMasterBootRecord.GetReleaseMBR()));
+        }
+
+        [Fact]
+        public void FlashEntriesAreEncryptedAsTheirDescriptorSays()
+        {
+            static string Entry(string encryption) =>
+                $$"""[ { "Type": "FlashEntry", "Payload": { "Name": "logs.bin", "Sectors": 1, "Permissions": "TrivialReadWrite", "Encryption": "{{encryption}}" } } ]""";
+            var descriptor = new FlashImageDescriptor();
+
+            descriptor.Process(Entry("PLAIN"));
+
+            Assert.Equal((byte)FirmwareContentEncryptionMode.None, descriptor.files[0].EncryptionMode);
+            Assert.Throws<InvalidDataException>(() => new FlashImageDescriptor().Process(Entry("AES-CBC")));
+        }
     }
 }

@@ -44,6 +44,19 @@ namespace RenraRa.AllaBex.Tests
         }
 
         [Fact]
+        public async Task ChunkedRequestContentIsCopied()
+        {
+            var request = new DefaultHttpContext().Request;
+            request.Headers.TransferEncoding = "chunked";
+            request.ContentType = "application/octet-stream";
+            request.Body = System.IO.Pipelines.PipeReader.Create(new MemoryStream(new byte[] { 1, 2, 3 })).AsStream();
+
+            var content = request.CopyContent();
+
+            Assert.Equal(new byte[] { 1, 2, 3 }, await content.ReadAsByteArrayAsync());
+        }
+
+        [Fact]
         public async Task MultipartProcessorSplitsFilesFromFormFields()
         {
             var file = new ByteArrayContent(new byte[] { 1, 2, 3 });

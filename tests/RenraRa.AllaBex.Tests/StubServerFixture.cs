@@ -24,10 +24,10 @@ namespace RenraRa.AllaBex.Tests
 
         public string Url => app.Urls.First();
 
-        /// <param name="args">Extra configuration of the stub server, e.g. "--Gulliver:PackageFolder=...".</param>
+        /// <param name="args">Extra configuration of the stub server, e.g. "--Gulliver:PackageFolder=..." or "--urls=...".</param>
         public static async Task<StubServerFixture> StartAsync(params string[] args)
         {
-            var app = StubServer.Build(args.Append("--urls=http://127.0.0.1:0").ToArray());
+            var app = StubServer.Build(args.Prepend("--urls=http://127.0.0.1:0").ToArray());
             await app.StartAsync();
             return new StubServerFixture(app);
         }

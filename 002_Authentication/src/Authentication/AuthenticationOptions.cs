@@ -8,6 +8,9 @@ namespace RenraRa.AllaBex.Authentication
   {
     public Dictionary<string, string> TokenSources { get; set; }
 
+    // the audience (application) that the tokens are issued for
+    public string Audience { get; set; }
+
     public IEnumerable<ClaimIssuerEndpoint> ClaimIssuers { get; set; }
 
     // the token issuer and subject key a user's aggregated claims in the cache

@@ -46,12 +46,13 @@ namespace RenraRa.AllaBex.Authentication
         {
           jwtOptions.IncludeErrorDetails = true;
           jwtOptions.Authority = tokenSources[sourceName];
+          jwtOptions.Audience = options.Audience;
           jwtOptions.RefreshOnIssuerKeyNotFound = false;
           jwtOptions.TokenValidationParameters = new TokenValidationParameters
           {
             ValidateLifetime = true,
-            ValidateIssuer = false,
-            ValidateAudience = false
+            ValidateIssuer = true,
+            ValidateAudience = true
           };
           jwtOptions.EventsType = typeof(JwtBearerEvents);
         });

@@ -55,7 +55,7 @@ public class DeviceMessageContractResolver : DefaultContractResolver {
 
         var contract = base.CreateObjectContract( objectType );
 
-        if ( !greedyCtorTypes.Contains( objectType ) ) {
+        if ( !greedyCtorTypes.Contains( objectType.IsConstructedGenericType ? objectType.GetGenericTypeDefinition() : objectType ) ) {
             return contract;
         }
 
@@ -68,6 +68,8 @@ public class DeviceMessageContractResolver : DefaultContractResolver {
             return contract;
         }
 
+        // in place of the parameters of the constructor the base resolver found
+        contract.CreatorParameters.Clear();
         foreach ( var parameter in CreateConstructorParameters( ctor, contract.Properties ) ) {
             contract.CreatorParameters.Add( parameter );
         }

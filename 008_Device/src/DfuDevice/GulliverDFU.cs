@@ -45,12 +45,21 @@ namespace RenraRa.AllaBex.DfuDevice
 		{
 			await semaphoreSlim.WaitAsync(cancellationToken);
 
-			if (dfu_device == null)
+			try
 			{
-				throw new IOException();
-			}
+				if (dfu_device == null)
+				{
+					throw new IOException();
+				}
 
-			cancellationToken.ThrowIfCancellationRequested();
+				cancellationToken.ThrowIfCancellationRequested();
+			}
+			catch
+			{
+				// the operation does not start: the next one may
+				semaphoreSlim.Release();
+				throw;
+			}
 
 			CurrentOperation = operation;
 
@@ -313,16 +322,16 @@ namespace RenraRa.AllaBex.DfuDevice
 					return;
 				}
 			}
+			throw new DfuException($"dfu_device cannot find an exposed memory for {imageData.Length} bytes at 0x{pos:X8}");
 		}
 
 		#region IBaseRwxDevice
 
 		public async Task PerformDisconnection()
 		{
+			await StartOperation(Operation.Disconnecting, CancellationToken.None);
 			try
 			{
-				await StartOperation(Operation.Disconnecting, CancellationToken.None);
-
 				OnDisconnectionInternal();
 			}
 			catch (Exception exc)
@@ -338,9 +347,9 @@ namespace RenraRa.AllaBex.DfuDevice
 
 		public async Task<byte[]> ReadBytes(Partition partition, uint size, CancellationToken cancellationToken, uint offset = 0)
 		{
+			await StartOperation(Operation.Read, cancellationToken);
 			try
 			{
-				await StartOperation(Operation.Read, cancellationToken);
 				NamedLayout layout = GetLayout(partition, out var _, out var innerOffset);
 				return ReadBytes((uint)layout.StartAddress + offset + innerOffset, size);
 			}
@@ -358,9 +367,9 @@ namespace RenraRa.AllaBex.DfuDevice
 
 		public async Task<byte[]> ReadBytes(string memory, uint size, CancellationToken cancellationToken, uint offset = 0)
 		{
+			await StartOperation(Operation.Read, cancellationToken);
 			try
 			{
-				await StartOperation(Operation.Read, cancellationToken);
 				NamedLayout layout = GetLayout(memory, out var _);
 				return ReadBytes((uint)layout.StartAddress + offset, size);
 			}
@@ -377,9 +386,9 @@ namespace RenraRa.AllaBex.DfuDevice
 
 		public async Task WriteBytes(Partition partition, byte[] imageData, CancellationToken cancellationToken, uint offset = 0)
 		{
+			await StartOperation(Operation.Write, cancellationToken);
 			try
 			{
-				await StartOperation(Operation.Write, cancellationToken);
 				NamedLayout layout = GetLayout(partition, out var _, out var innerOffset);
 				WriteBytes((uint)(layout.StartAddress + innerOffset + offset), imageData);
 			}
@@ -396,9 +405,9 @@ namespace RenraRa.AllaBex.DfuDevice
 
 		public async Task WriteBytes(string memory, byte[] imageData, CancellationToken cancellationToken, uint offset = 0)
 		{
+			await StartOperation(Operation.Write, cancellationToken);
 			try
 			{
-				await StartOperation(Operation.Write, cancellationToken);
 				NamedLayout layout = GetLayout(memory, out var _);
 				WriteBytes((uint)(layout.StartAddress + offset), imageData);
 			}
@@ -415,21 +424,28 @@ namespace RenraRa.AllaBex.DfuDevice
 
 		public async Task Reboot(CancellationToken cancellationToken)
 		{
-			Console.WriteLine(dfu_device.DfuDescriptor.DfuVersion);
+			Console.WriteLine(dfu_device?.DfuDescriptor.DfuVersion);
 			bool rebooted = false;
+			await StartOperation(Operation.Reboot, cancellationToken);
 			try
 			{
-				await StartOperation(Operation.Reboot, cancellationToken);
-
 				dfu_device.ResetToIdle();
 				dfu_device.Manifest();
 
 				if (dfu_device.IsOpen())
 				{
 					DateTime start = DateTime.Now;
-					while (DateTime.Now - start < TimeSpan.FromMilliseconds(100))
+					try
 					{
-						dfu_device.GetStatus();
+						while (DateTime.Now - start < TimeSpan.FromMilliseconds(100))
+						{
+							dfu_device.GetStatus();
+						}
+					}
+					catch (Exception)
+					{
+						// the device reset while its status was polled
+						rebooted = true;
 					}
 				}
 				else

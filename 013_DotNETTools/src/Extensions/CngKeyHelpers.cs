@@ -130,7 +130,7 @@ namespace RenraRa.AllaBex.GulliverSecurity.Extensions
             var type = new byte[4];
             Array.Copy(blob, 0, type, 0, type.Length);
 
-            if (BitConverter.IsLittleEndian)
+            if (!BitConverter.IsLittleEndian)
             {
                 Array.Reverse(type);
             }

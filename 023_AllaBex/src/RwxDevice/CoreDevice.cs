@@ -78,7 +78,8 @@ namespace RenraRa.AllaBex.RwxDevice
             stateSignal.Reset();
 
             GetStatusAsync()
-                .ContinueWith(t => { stateSignal.Wait(); })
+                // a failed query brings no state to wait for
+                .ContinueWith(t => { if (t.IsCompletedSuccessfully) stateSignal.Wait(); })
                 // Ensure that the state has arrived before invoking the base class event.
                 .ContinueWith(t => base.OnConnected());
         }
@@ -840,7 +841,7 @@ namespace RenraRa.AllaBex.RwxDevice
         {
             var ret = Subscribe(RwxOperation.ReadSnoop, handler);
 
-            await SendAsync(new DeviceMessage(RwxOperation.Subscription.Name, new Model.Subscription( RwxOperation.ReadSnoop, true)), cancellationToken);
+            await SendAsync(new DeviceMessage(RwxOperation.Subscription.Name, new Model.Subscription( RwxOperation.ReadSnoop, handler != null)), cancellationToken);
 
             return ret;
         }
@@ -855,11 +856,15 @@ namespace RenraRa.AllaBex.RwxDevice
             ConnectionTimeout = TimeSpan.FromMinutes(10);
             OperationTimeout = TimeSpan.FromMinutes(10);
 
-            var reply = await ExecuteAsync<DeviceOnlineReply>(RwxOperation.DeviceOnline, deviceOnline, cancellationToken);
-
-            ConnectionTimeout = connectionTimeout;
-            OperationTimeout = operationTimeout;
-            return reply;
+            try
+            {
+                return await ExecuteAsync<DeviceOnlineReply>(RwxOperation.DeviceOnline, deviceOnline, cancellationToken);
+            }
+            finally
+            {
+                ConnectionTimeout = connectionTimeout;
+                OperationTimeout = operationTimeout;
+            }
         }
 
         #endregion

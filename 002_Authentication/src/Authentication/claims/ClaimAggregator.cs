@@ -101,8 +101,12 @@ namespace RenraRa.AllaBex.Authentication
           claimList.AddRange(claims);
       }
 
-      logger.LogInformation("Caching claims in memory for user: {cacheKey} with a sliding expiry of: {expiry}", cacheKey, options.ClaimCacheSlidingExpiry);
-      cache.Set(cacheKey, claimList, new MemoryCacheEntryOptions { SlidingExpiration = options.ClaimCacheSlidingExpiry });
+      // claims missed by a failing provider are asked for again on the next request
+      if (tasks.All(task => task.IsCompletedSuccessfully))
+      {
+        logger.LogInformation("Caching claims in memory for user: {cacheKey} with a sliding expiry of: {expiry}", cacheKey, options.ClaimCacheSlidingExpiry);
+        cache.Set(cacheKey, claimList, new MemoryCacheEntryOptions { SlidingExpiration = options.ClaimCacheSlidingExpiry });
+      }
       return claimList;
     }
 

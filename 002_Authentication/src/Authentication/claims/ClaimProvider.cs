@@ -10,7 +10,7 @@ namespace RenraRa.AllaBex.Authentication
 {
   public abstract class ClaimProvider : IClaimProvider
   {
-    private static string issuer;
+    private string issuer;
 
     private readonly IHttpContextAccessor contextAccessor;
 

@@ -37,10 +37,9 @@ namespace RenraRa.AllaBex.Authentication
       var fullName = principal.GetClaim(ClaimTypes.Name);
       if (fullName == null)
       {
-        var givenName = principal.GetClaim(ClaimTypes.GivenName)
-                          ?? principal.GetClaim(ClaimTypes.Surname)
-                          ?? "";
-        fullName = givenName.Trim();
+        var givenName = principal.GetClaim(ClaimTypes.GivenName) ?? "";
+        var surname = principal.GetClaim(ClaimTypes.Surname) ?? "";
+        fullName = $"{givenName} {surname}".Trim();
       }
       return fullName;
     }

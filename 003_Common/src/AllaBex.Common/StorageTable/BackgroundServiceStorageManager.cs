@@ -26,9 +26,8 @@ namespace RenraRa.AllaBex.Common.AzureStorageTable
                 throw new ArgumentException("Invalid storage data");
             }
             data.PartitionKey = data.RowKey;
-            await LatestTableClient.DeleteEntityAsync(data.PartitionKey, data.RowKey);
             data.DurationMinutes = GetDuration(data);
-            await LatestTableClient.AddEntityAsync<BackgroundServiceStorage>(data);
+            await LatestTableClient.UpsertEntityAsync<BackgroundServiceStorage>(data, TableUpdateMode.Replace);
 
         }
 

@@ -35,7 +35,7 @@ namespace RenraRa.AllaBex.Common.Http
             {
                 return cloudflareIpAddress;
             }
-            return request.HttpContext.Connection.RemoteIpAddress.ToString();
+            return request.HttpContext.Connection.RemoteIpAddress?.ToString();
         }
 
         public static string CloudflareDetectedCountry(this HttpRequest request)

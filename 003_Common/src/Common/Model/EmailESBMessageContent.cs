@@ -71,7 +71,7 @@ namespace RenraRa.AllaBex.Common.Model
 
                 public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
                 {
-                    return reader.Value?.ToString().Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                    return reader.Value?.ToString().Split(new string[] { "\r\n", "¬¬¬¬¬¬¬" }, StringSplitOptions.None);
                 }
 
                 public override bool CanConvert(Type objectType)

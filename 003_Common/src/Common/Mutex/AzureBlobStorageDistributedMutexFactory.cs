@@ -56,6 +56,11 @@ namespace RenraRa.AllaBex.Common.Mutex
 
         private string LeaseId;
 
+        // stops the renewal of the lease held, when it is released
+        private CancellationTokenSource RenewalCancellation;
+
+        private Task RenewalTask;
+
         internal AzureBlobStorageDistributedMutex(string key, BlobContainerClient containerClient)
         {
             ContainerClient = containerClient;
@@ -80,68 +85,74 @@ namespace RenraRa.AllaBex.Common.Mutex
 
                 try
                 {
-                    // Acquire a new lease
+                    // Acquire a new lease, then renew it until it is released
                     Response<BlobLease> leaseResponse = null;
-                    using (var leaseCancellation = new CancellationTokenSource())
+                    var leaseCancellation = new CancellationTokenSource();
+                    CancellationTokenSource cancelDaemon = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+                    Task daemonTask = Task.Run(async () =>
                     {
-                        using (CancellationTokenSource cancelDaemon = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken))
+                        while (!cancelDaemon.Token.IsCancellationRequested)
                         {
-                            Task daemonTask = Task.Run(async () =>
+                            if (leaseResponse != null)
                             {
-                                while (!cancelDaemon.Token.IsCancellationRequested)
+                                // renew lease
+                                var leaseClient = blob.GetBlobLeaseClient(leaseResponse.Value.LeaseId);
+                                Response<BlobLease> response = await leaseClient.RenewAsync(null, leaseCancellation.Token);
+                                if (response.GetRawResponse().Status != 200)
                                 {
-                                    if (leaseResponse != null)
-                                    {
-                                        // renew lease
-                                        var leaseClient = blob.GetBlobLeaseClient(leaseResponse.Value.LeaseId);
-                                        Response<BlobLease> response = await leaseClient.RenewAsync(null, leaseCancellation.Token);
-                                        if (response.GetRawResponse().Status != 200)
-                                        {
-                                            leaseCancellation.Cancel();
-                                        }
-                                        else
-                                        {
-                                            leaseResponse = response;
-                                        }
-                                    }
-                                    else
-                                    {
-                                        // lease not acquired yet
-                                        var leaseClient = blob.GetBlobLeaseClient();
-                                        leaseResponse = await leaseClient.AcquireAsync(leaseDuration,
-                                            null, leaseCancellation.Token);
-                                        if (leaseResponse.GetRawResponse().Status == 201)
-                                        {
-                                            LeaseId = leaseResponse.Value.LeaseId;
-                                        }
-                                    }
-
-                                    Thread.Sleep((int)Math.Min(leaseDuration.TotalMilliseconds / 3, 3000));
+                                    leaseCancellation.Cancel();
                                 }
-                            });
-
-                            var stopwatch = System.Diagnostics.Stopwatch.StartNew();
-                            try
-                            {
-                                while (string.IsNullOrEmpty(LeaseId))
+                                else
                                 {
-                                    await Task.Delay(100);
-
-                                    if (waitTimeout != Timeout.InfiniteTimeSpan &&
-                                        stopwatch.Elapsed >= waitTimeout)
-                                    {
-                                        throw new TimeoutException();
-                                    }
+                                    leaseResponse = response;
                                 }
-
-                                return;
                             }
-                            finally
+                            else
                             {
-                                cancelDaemon.Cancel();
+                                // lease not acquired yet
+                                var leaseClient = blob.GetBlobLeaseClient();
+                                leaseResponse = await leaseClient.AcquireAsync(leaseDuration,
+                                    null, leaseCancellation.Token);
+                                if (leaseResponse.GetRawResponse().Status == 201)
+                                {
+                                    LeaseId = leaseResponse.Value.LeaseId;
+                                }
+                            }
+
+                            Thread.Sleep((int)Math.Min(leaseDuration.TotalMilliseconds / 3, 3000));
+                        }
+                    });
+
+                    var stopwatch = System.Diagnostics.Stopwatch.StartNew();
+                    try
+                    {
+                        while (string.IsNullOrEmpty(LeaseId))
+                        {
+                            await Task.Delay(100, cancellationToken);
+
+                            if (daemonTask.IsFaulted)
+                            {
+                                // the lease could not be acquired: its error is handled below
                                 await daemonTask;
                             }
+
+                            if (string.IsNullOrEmpty(LeaseId) &&
+                                waitTimeout != Timeout.InfiniteTimeSpan &&
+                                stopwatch.Elapsed >= waitTimeout)
+                            {
+                                throw new TimeoutException();
+                            }
                         }
+
+                        RenewalCancellation = cancelDaemon;
+                        RenewalTask = daemonTask;
+                        return;
+                    }
+                    catch
+                    {
+                        cancelDaemon.Cancel();
+                        await daemonTask;
+                        throw;
                     }
                 }
                 catch (RequestFailedException exception)
@@ -154,6 +165,10 @@ namespace RenraRa.AllaBex.Common.Mutex
 
                         // Attempt to recursively acquire a lease
                         await AcquireAsync(leaseDuration, waitTimeout, cancellationToken);
+                    }
+                    else
+                    {
+                        throw;
                     }
                 }
             }
@@ -192,6 +207,14 @@ namespace RenraRa.AllaBex.Common.Mutex
         {
             if (!string.IsNullOrEmpty(LeaseId))
             {
+                // stop renewing the lease before it is released
+                using (RenewalCancellation)
+                {
+                    RenewalCancellation?.Cancel();
+                    await Task.WhenAny(RenewalTask ?? Task.CompletedTask);
+                }
+                RenewalCancellation = null;
+
                 var blobClient = ContainerClient.GetBlobClient($"DistributedMutex/{Key}");
                 var leaseClient = blobClient.GetBlobLeaseClient(LeaseId);
                 await leaseClient.ReleaseAsync();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -31,6 +32,6 @@ namespace RenraRa.AllaBex.Common.Reflection
         }
 
         static readonly object Locker = new object();
-        static readonly IDictionary<Assembly, IEnumerable<string>> Cache = new Dictionary<Assembly, IEnumerable<string>>();
+        static readonly IDictionary<Assembly, IEnumerable<string>> Cache = new ConcurrentDictionary<Assembly, IEnumerable<string>>();
     }
 }

@@ -71,7 +71,7 @@ namespace RenraRa.AllaBex.Common.Util
                 if (addSpace)
                     sb.Append(' ');
             }
-            if (addSpace)
+            if (addSpace && sb.Length > 0)
                 sb.Remove(sb.Length - 1, 1);
 
             return sb.ToString();
@@ -114,7 +114,9 @@ namespace RenraRa.AllaBex.Common.Util
         {
             if (bytes.Length <= 8)
             {
-                return new ulong[] { 0, BitConverter.ToUInt64(bytes, 0) };
+                var arr = new byte[8];
+                Array.Copy(bytes, 0, arr, 0, bytes.Length);
+                return new ulong[] { 0, BitConverter.ToUInt64(arr, 0) };
             }
             else if (bytes.Length > 8 && bytes.Length <= 16)
             {

@@ -30,7 +30,7 @@ namespace RenraRa.AllaBex.Common.Util
 		{
 			var serviceName = baseController.FullName.Split('.')[2];
 			var version = "<br>Version: " + Assembly.GetCallingAssembly().GetName().Version?.ToString(3);
-			var style = "<style> table { font-family: arial, sans-serif; border-collapse: collapse; width: 100 %; }";
+			var style = "table { font-family: arial, sans-serif; border-collapse: collapse; width: 100%; }";
 			style += "body{background-color : #3252c1; color : #000000; } ";
 			style += ".info{color : #ffffff; margin: auto; width: 70%; padding: 10px; font-size: xx-large; font-weight: 600; } ";
 			var content = $"<html><style>{style}</style>" +
@@ -246,7 +246,7 @@ namespace RenraRa.AllaBex.Common.Util
 			var serviceName = GetServiceName(baseController);
 			var data = GetApiDetails(baseController, serviceName.Contains("External"));
 			var colspan = 5;
-			var style = "<style>  table { border-collapse: collapse; width: 100 %; }";
+			var style = "table { border-collapse: collapse; width: 100%; }";
 			style += "td, th { font-family: monospace; font-size: large; border: 1px solid #dddddd; text-align: left; padding: 8px; } ";
 			style += ".section{background-color : #0054b2; color : #ffffff; text-align:center; font-weight : 600; } ";
 			style += ".error-section{background-color : #DF401E; color : #ffffff;} ";

@@ -116,7 +116,7 @@ namespace RenraRa.AllaBex.Common.Util
 			source = Regex.Replace(source, "Mans$", "Men");
 			source = Regex.Replace(source, "mans$", "men");
 			source = Regex.Replace(source, "nformations$", "nformation");
-			source = Regex.Replace(source, "ys$", "ies");
+			source = Regex.Replace(source, "([^aeiouAEIOU])ys$", "$1ies");
 			source = Regex.Replace(source, "iss$", "es");
 			source = Regex.Replace(source, "exs$", "ices");
 			source = Regex.Replace(source, "ixs$", "ices");

@@ -93,7 +93,7 @@ namespace RenraRa.AllaBex.GulliverEndUserTools.DeviceSetupUtility
 
                     foreach (var item in ComboBoxWifi.Items)
                     {
-                        l2.Add(item as RwxDevice.Model.WiFiNetwork);
+                        l2.Add((item as ComboBoxItem)?.Content as RwxDevice.Model.WiFiNetwork);
                     }
 
                     if (!l1.SequenceEqual(l2))
@@ -204,7 +204,15 @@ namespace RenraRa.AllaBex.GulliverEndUserTools.DeviceSetupUtility
 
         private async void ButtonRefreshBranches_Click(object sender, RoutedEventArgs e)
         {
-            await RefreshBranches();
+            try
+            {
+                await RefreshBranches();
+            }
+            catch (Exception ex)
+            {
+                logger.LogError(ex, "Exception Refreshing Branches");
+                MessageBox.Show(this, "Exception when refreshing branches.\r\nMessage: " + ex.Message, "Exception Refreshing Branches", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
 
@@ -257,13 +265,13 @@ namespace RenraRa.AllaBex.GulliverEndUserTools.DeviceSetupUtility
             }
             catch (ServiceModel.ServiceClient.Api.ApiException ex) when (ex.StatusCode == HttpStatusCode.BadRequest)
             {
-                logger.LogWarning(ex, "BadRequest Error Registering Device: {serialNumber}", deviceAppLayer.SelectedDevice.SerialNumber);
+                logger.LogWarning(ex, "BadRequest Error Registering Device: {serialNumber}", deviceAppLayer.SelectedDevice?.SerialNumber);
                 MessageBox.Show(this, "Unable to register device.\r\nReason: " + ex.Message, "Error Registering Device", MessageBoxButton.OK, MessageBoxImage.Warning);
                 await UpdateRegistrationStatus();
             }
             catch (Exception ex)
             {
-                logger.LogError(ex, "Exception Registering Device: {serialNumber}", deviceAppLayer.SelectedDevice.SerialNumber);
+                logger.LogError(ex, "Exception Registering Device: {serialNumber}", deviceAppLayer.SelectedDevice?.SerialNumber);
                 MessageBox.Show(this, "Exception when registering device.\r\nMessage: " + ex.Message, "Exception Registering Device", MessageBoxButton.OK, MessageBoxImage.Error);
                 await UpdateRegistrationStatus();
             }
@@ -271,7 +279,21 @@ namespace RenraRa.AllaBex.GulliverEndUserTools.DeviceSetupUtility
 
         private async Task UpdateRegistrationStatus()
         {
-            var isRegistered = await myKeysProApiClient.IsDeviceRegisteredAsync(deviceAppLayer.SelectedDevice.Id);
+            if (deviceAppLayer.SelectedDevice == null)
+            {
+                return;
+            }
+
+            bool isRegistered;
+            try
+            {
+                isRegistered = await myKeysProApiClient.IsDeviceRegisteredAsync(deviceAppLayer.SelectedDevice.Id);
+            }
+            catch (Exception ex)
+            {
+                logger.LogError(ex, "Exception Checking Registration of Device: {serialNumber}", deviceAppLayer.SelectedDevice?.SerialNumber);
+                return;
+            }
             ExecuteOnUI(() =>
             {
                 LabelRegistrationStatus.Content = isRegistered ? "Registered" : "Not Registered";
@@ -464,7 +486,16 @@ namespace RenraRa.AllaBex.GulliverEndUserTools.DeviceSetupUtility
             }
 
             var newPin = int.Parse(_wiFiSettingsPin);
-            await deviceAppLayer.SetWifiSettingsPin(newPin);
+            try
+            {
+                await deviceAppLayer.SetWifiSettingsPin(newPin);
+            }
+            catch (Exception ex)
+            {
+                logger.LogError(ex, "Exception Saving WiFi Settings PIN");
+                await ShowError("WiFi Settings PIN Not Saved", ex.Message);
+                return;
+            }
             await ShowMessage("WiFi Settings Pin " + (newPin == 0 ? "Cleared" : "Saved"), "WiFi Settings Pin " + (newPin == 0 ? "Cleared" : "Saved"));
         }
         

@@ -29,7 +29,7 @@ public class GulliverSignature
 
         public bool check(uint address)
         {
-            return address > Start && address <= Stop;
+            return address >= Start && address <= Stop;
         }
     }
 
@@ -227,7 +227,7 @@ public class GulliverSignature
                 case IMAGET_TAG_RTOS:
                 case IMAGET_TAG_MONOLITH_TAG:
                     var signature = key.GetFileSignature(original_file);
-                    output.Position = 0;
+                    output.Write(original_file);
                     output.Write(signature);
                     output.Close();
                     return;

@@ -139,7 +139,8 @@ internal class LocalNIST_P256 : AsymmetricKey
 
     public override bool VerifyHash(byte[] hash, byte[] signature)
     {
-        using (var key = new ECDsaCng(ImportECDsa256PublicKey(public_key)))
+        using (var public_key_material = ImportECDsa256PublicKey(public_key))
+        using (var key = new ECDsaCng(public_key_material))
         {
             ECParameters param = key.ExportParameters(false);   // just public key
 
@@ -230,14 +231,12 @@ public sealed class LocalAsymmetricKeyService : IAsymmetricKeyService
                 if (CngKey.Exists(key_name, key_storage_provider))
                     throw new InvalidOperationException($"key {key_name} already exists");
 
-                CngProvider software_provider = CngProvider.MicrosoftSoftwareKeyStorageProvider;
-
                 var creation_parameters = new CngKeyCreationParameters()
                 {
-                    ExportPolicy = CngExportPolicies.AllowExport,
+                    ExportPolicy = CngExportPolicies.AllowExport | CngExportPolicies.AllowPlaintextExport,
                     KeyCreationOptions = CngKeyCreationOptions.None,
                     KeyUsage = CngKeyUsages.Signing,
-                    Provider = software_provider,
+                    Provider = key_storage_provider,
                 };
 
                 CngKey newKey = CngKey.Create(CngAlgorithm.ECDsaP256, key_name, creation_parameters);
@@ -260,7 +259,7 @@ public sealed class LocalAsymmetricKeyService : IAsymmetricKeyService
             // ephemeral key
             CngKeyCreationParameters creation_parameters = new CngKeyCreationParameters()
             {
-                ExportPolicy = CngExportPolicies.AllowExport,
+                ExportPolicy = CngExportPolicies.AllowExport | CngExportPolicies.AllowPlaintextExport,
                 KeyCreationOptions = CngKeyCreationOptions.None,
                 KeyUsage = CngKeyUsages.Signing
             };

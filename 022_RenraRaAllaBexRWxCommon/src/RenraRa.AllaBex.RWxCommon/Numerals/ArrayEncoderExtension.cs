@@ -26,7 +26,8 @@ namespace RenraRa.AllaBex.RWxCommon.Numerals
 
             BigInteger bi = new BigInteger(tempValue);
 
-            String result = encoder.Encode(bi);
+            // a zero value is written by its leading zero digits alone
+            String result = bi.IsZero ? String.Empty : encoder.Encode(bi);
 
             for (int len = 0; len < value.Length && value[len] == 0; len++)
             {

@@ -22,8 +22,8 @@ namespace RenraRa.AllaBex.ServiceModel.ServiceClient
 
         public Uri Resolve(string serviceName)
         {
-            serviceName = serviceName.Replace("-", ""); // Normalizing service names, e.g Organization-Service -> OrganizationService
-            if (Endpoints.TryGetValue(serviceName, out var endpoint))
+            // the name as registered, else normalized, e.g Organization-Service -> OrganizationService
+            if (Endpoints.TryGetValue(serviceName, out var endpoint) || Endpoints.TryGetValue(serviceName.Replace("-", ""), out endpoint))
                 return new Uri(endpoint);
             return null;
         }

@@ -19,13 +19,17 @@ namespace RenraRa.AllaBex.ServiceModel.Http
             {
                 var sourceStream = sourceRequest.Body;
                 var destinationContent = new StreamContent(sourceStream);
-                var contentLength = sourceRequest.ContentLength ?? sourceStream.Length;
-                if (contentLength == 0)
+                // a chunked body has no length to read from a stream that cannot seek
+                var contentLength = sourceRequest.ContentLength ?? (sourceStream.CanSeek ? (long?)sourceStream.Length : null);
+                if (contentLength == 0 || (contentLength == null && StringValues.IsNullOrEmpty(sourceRequest.Headers.TransferEncoding)))
                 {
                     return null;
                 }
 
-                destinationContent.Headers.Add(HeaderNames.ContentLength, contentLength.ToString());
+                if (contentLength != null)
+                {
+                    destinationContent.Headers.Add(HeaderNames.ContentLength, contentLength.ToString());
+                }
                 destinationContent.Headers.Add(HeaderNames.ContentType, sourceRequest.ContentType);
 
                 if (sourceStream.CanSeek)

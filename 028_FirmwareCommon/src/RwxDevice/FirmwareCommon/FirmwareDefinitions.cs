@@ -27,6 +27,7 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareCommon
     /// </summary>
     public enum FirmwareContentEncryptionMode : byte
     {
+        None = 0x01,
         AESGCM = 0x83,
         AESOnTheFlyDecryption = 0x84
     }
@@ -38,5 +39,6 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareCommon
     {
         public const byte AES_GCM_ENCRYPTION_ID = 0x60;
         public const byte AES_OTFDEC_ID = 0x62;
+        public const byte NO_ENCRYPTION_ID = 0x44;
     }
 }

@@ -541,10 +541,10 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareCommon
                  ciphertextHashValue == null)
                 throw new InvalidDataException(Filename + " metadata: SetPlainText() or SetCipherText() not called");
             if (plaintextHashValue != null &&
-                 plaintextHashValue.Length != SHA256.Create().HashSize / 8)
+                 plaintextHashValue.Length != SHA256.HashSizeInBytes)
                 throw new InvalidDataException(Filename + " metadata: incorrect plaintextHashValue.Length");
             if (ciphertextHashValue != null &&
-                 ciphertextHashValue.Length != SHA256.Create().HashSize / 8)
+                 ciphertextHashValue.Length != SHA256.HashSizeInBytes)
                 throw new InvalidDataException(Filename + " metadata: incorrect ciphertextHashValue.Length");
             if (fileType == 0x57464C53 /*SLFW*/ && EncryptionMode == 0)
                 throw new InvalidDataException(Filename + " metadata: EncryptionMode not set");
@@ -601,7 +601,9 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareCommon
                 Nonce = Nonce,
                 filename = Encoding.UTF8.GetBytes(Filename)
             };
-            //fill file name
+            //fill file name, keeping room for its terminator
+            if (metadata.filename.Length >= FilenameMaxLength)
+                throw new InvalidDataException(Filename + " metadata: fileName longer than " + (FilenameMaxLength - 1) + " bytes");
             Array.Resize(ref metadata.filename, FilenameMaxLength);
             metadata.always_zero = 0;
             if(plaintextHashValue == null)
@@ -610,7 +612,7 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareCommon
             if (ciphertextHashValue != null)
                 metadata.ciphertext_sha256_or_gcm_tag = ciphertextHashValue;
             else
-                metadata.ciphertext_sha256_or_gcm_tag = new byte[SHA256.Create().HashSize / 8];
+                metadata.ciphertext_sha256_or_gcm_tag = new byte[SHA256.HashSizeInBytes];
             return metadata;
         }
 

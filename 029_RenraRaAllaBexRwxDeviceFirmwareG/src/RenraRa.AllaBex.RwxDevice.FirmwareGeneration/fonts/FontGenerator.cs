@@ -25,7 +25,7 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareGeneration.fonts
             using (System.IO.FileStream strm = new System.IO.FileStream(fn, FileMode.Append))
             {
                 double dpi = 96;
-                double fsize = font_size_pixels * dpi / (72);
+                double fsize = font_size_pixels; // already in pixels: at 96 dpi one pixel is one device-independent unit
                 GlyphRender.Render(strm, gtf, fsize, dpi, new GlyphRender.CodePointRanges[] { 
                     new GlyphRender.CodePointRanges() { codePointStart = 32, codePointEnd = 126},
                     new GlyphRender.CodePointRanges() { codePointStart = 161, codePointEnd = 255},

@@ -32,7 +32,8 @@ namespace RenraRa.AllaBex.Authentication.Authorization.CustomFilters
       if (!requireAgreedClaim)
         return;
 
-      var methodAnonymousAttribute = method.GetCustomAttribute<AllowAnonymousAttribute>();
+      var methodAnonymousAttribute = method.GetCustomAttribute<AllowAnonymousAttribute>()
+        ?? ((ControllerActionDescriptor)context.ActionDescriptor).ControllerTypeInfo.GetCustomAttribute<AllowAnonymousAttribute>();
       if (methodAnonymousAttribute != null)
         return;
 

@@ -43,7 +43,7 @@ namespace RenraRa.AllaBex.DfuDevice
 						{
 							await device.WriteBytes("SerialFlash", image, cancellationToken);
 						}
-						catch (Exception e)
+						catch (Exception e) when (e is not OperationCanceledException and not IOException)
 						{
 							throw new InvalidProgramException("Device not found", e);
 						}
@@ -64,9 +64,9 @@ namespace RenraRa.AllaBex.DfuDevice
 
 						throw new Exception("WriteExecutable: timeout");
 					}
-					catch (IOException)
+					catch (IOException e)
 					{
-						throw new Exception("WriteExecutable: USB transfer failed");
+						throw new Exception("WriteExecutable: USB transfer failed", e);
 					}
 				}, CancellationToken.None);
 			}
@@ -100,7 +100,7 @@ namespace RenraRa.AllaBex.DfuDevice
 						{
 							await device.WriteBytes("Internal Flash", image, cancellationToken, offset);
 						}
-						catch (Exception e)
+						catch (Exception e) when (e is not OperationCanceledException and not IOException)
 						{
 							throw new InvalidProgramException("Device not found", e);
 						}
@@ -121,9 +121,9 @@ namespace RenraRa.AllaBex.DfuDevice
 
 						throw new Exception("WriteBootloader: timeout");
 					}
-					catch (IOException)
+					catch (IOException e)
 					{
-						throw new Exception("WriteBootloader: USB transfer failed");
+						throw new Exception("WriteBootloader: USB transfer failed", e);
 					}
 				}, CancellationToken.None);
 			}
@@ -182,9 +182,9 @@ namespace RenraRa.AllaBex.DfuDevice
 
 						throw new Exception("ResetFlash: timeout");
 					}
-					catch (IOException)
+					catch (IOException e)
 					{
-						throw new Exception("ResetFlash: USB transfer failed");
+						throw new Exception("ResetFlash: USB transfer failed", e);
 					}
 				}, CancellationToken.None);
 			}
@@ -224,9 +224,9 @@ namespace RenraRa.AllaBex.DfuDevice
 
 						throw new Exception("ReadFlash: timeout");
 					}
-					catch (IOException)
+					catch (IOException e)
 					{
-						throw new Exception("ReadFlash: USB transfer failed");
+						throw new Exception("ReadFlash: USB transfer failed", e);
 					}
 
 				});
@@ -376,6 +376,7 @@ namespace RenraRa.AllaBex.DfuDevice
 			catch (Exception e)
 			{
 				Console.WriteLine($"exception: " + e.Message);
+				throw;
 			}
 		}
 	}

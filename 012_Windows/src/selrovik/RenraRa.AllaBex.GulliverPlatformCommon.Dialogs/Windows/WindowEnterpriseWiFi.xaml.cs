@@ -142,6 +142,9 @@ namespace RenraRa.AllaBex.GulliverPlatformCommon.Dialogs.Windows
         {
             try
             {
+                // each attempt starts from the network's SSID alone
+                authDetails = new WPAEnterpriseAuth { SSID = authDetails.SSID };
+
                 string? authenticationType = ((ComboBoxItem)ComboBoxType.SelectedItem).Content.ToString();
                 if (authenticationType == null)
                 {
@@ -263,7 +266,7 @@ namespace RenraRa.AllaBex.GulliverPlatformCommon.Dialogs.Windows
         {
             try
             {
-                System.Security.Cryptography.X509Certificates.X509Certificate2.CreateFromPem(Encoding.UTF8.GetString(pemBytes));
+                System.Security.Cryptography.X509Certificates.X509Certificate2.CreateFromPem(Encoding.UTF8.GetString(pemBytes)).Dispose();
             }
             catch(Exception e)
             {

@@ -70,6 +70,8 @@ public class RwxDeviceManager : IRwxMutableDeviceManager, IApplicationUIInterfac
             return false;
         }
 
+        // a device with the same id on another connection replaces the one held
+        Remove(device.Id);
         devices[device.Id] = device;
 
         device.Connected += OnDeviceConnected;

@@ -50,18 +50,18 @@ public class WebHookSender : IWebHookSender
 	{
 		try
 		{
-			CancellationTokenSource cancellationTokenSource = new CancellationTokenSource(options.SendTimeout);
+			using CancellationTokenSource cancellationTokenSource = new CancellationTokenSource(options.SendTimeout);
 			var content = new
 			{
 				@event = message.Event,
 				date = message.Date,
 				data = message.Payload
 			};
-			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, message.To)
+			using HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, message.To)
 			{
 				Content = new StringContent(JsonConvert.SerializeObject(content), Encoding.UTF8, "application/json")
 			};
-			HttpResponseMessage response = await httpClient.SendAsync(request, cancellationTokenSource.Token);
+			using HttpResponseMessage response = await httpClient.SendAsync(request, cancellationTokenSource.Token);
 			int statusCode = (int)response.StatusCode;
 			string content2 = await response.Content.ReadAsStringAsync();
 			return new WebHookResult(statusCode, content2, response.IsSuccessStatusCode);

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using System.Windows;
 using RenraRa.AllaBex.MyKeysProApiClient;
 using RenraRa.AllaBex.MyKeysProTokenProvider;
@@ -95,13 +96,14 @@ namespace RenraRa.AllaBex.GulliverEndUserTools.DeviceSetupUtility
             base.OnStartup(e);
         }
 
-        protected override async void OnExit(ExitEventArgs e)
+        protected override void OnExit(ExitEventArgs e)
         {
             using (host)
             {
                 usbWatcher.Stop();
 
-                await host.StopAsync(TimeSpan.FromSeconds(5));
+                // waited for here: the process ends once OnExit returns
+                Task.Run(() => host.StopAsync(TimeSpan.FromSeconds(5))).Wait();
             }
 
             base.OnExit(e);

@@ -87,10 +87,11 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareCommon
                     file.KeyIndex = FirmwareContentKeyIndexes.AES_GCM_ENCRYPTION_ID;
                     break;
                 case "PLAIN":
-                default:
-                    file.EncryptionMode = (byte)FirmwareContentEncryptionMode.AESGCM;
-                    file.KeyIndex = FirmwareContentKeyIndexes.AES_GCM_ENCRYPTION_ID;
+                    file.EncryptionMode = (byte)FirmwareContentEncryptionMode.None;
+                    file.KeyIndex = FirmwareContentKeyIndexes.NO_ENCRYPTION_ID;
                     break;
+                default:
+                    throw new InvalidDataException("Encryption field is invalid");
             }
 
 

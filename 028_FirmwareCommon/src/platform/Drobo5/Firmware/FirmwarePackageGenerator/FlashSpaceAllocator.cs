@@ -41,7 +41,10 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareCommon
         {
             //Fast track : same areaId, or first entry
             if (areaId == last_area_id || space_allocated_end == space_start_addr)
+            {
+                last_area_id = areaId;
                 return AllocateAbsTrival(flashSize);
+            }
 
             // We want last write not be shared with next first.
             uint toPad = space_allocated_end + paddingSectors * flash_addr_alignment;

@@ -32,6 +32,7 @@ namespace RenraRa.AllaBex.Common.WPF.UpdateHandler
             }
             
             var requiredToUpdate = updateStatus.Status == UpdateCheckStatus.RequiredToUpdate;
+            WindowDownloadingUpdate? windowDownload = null;
 
             try
             {
@@ -50,7 +51,7 @@ namespace RenraRa.AllaBex.Common.WPF.UpdateHandler
                 // If user wants to update now then start the downloading.
                 if (userWantsToUpdateNow)
                 {
-                    var windowDownload = services.GetRequiredService<WindowDownloadingUpdate>();
+                    windowDownload = services.GetRequiredService<WindowDownloadingUpdate>();
                     windowDownload.Owner = callerWindow;
                     if (dialogBackgroundBrush != null)
                     {
@@ -69,6 +70,7 @@ namespace RenraRa.AllaBex.Common.WPF.UpdateHandler
             catch (Exception e)
             {
                 logger.LogError(e, "Error downloading/starting installer");
+                windowDownload?.Close();
                 var windowUpdateError = new WindowUpdateError
                 {
                     Owner = callerWindow

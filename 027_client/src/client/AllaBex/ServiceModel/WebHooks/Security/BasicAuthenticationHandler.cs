@@ -24,7 +24,7 @@ namespace RenraRa.AllaBex.ServiceModel.WebHooks.Security
             }
 
             var parts = Convert.FromBase64String(headerValue.Parameter);
-            var credentialValues = Encoding.UTF8.GetString(parts).Split(':');
+            var credentialValues = Encoding.UTF8.GetString(parts).Split(':', 2);
             var username = credentialValues[0];
             var password = credentialValues[1];
             var credential = await CredentialStore.GetCredentialAsync(username);

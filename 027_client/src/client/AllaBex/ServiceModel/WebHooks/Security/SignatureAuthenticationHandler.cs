@@ -36,7 +36,7 @@ namespace RenraRa.AllaBex.ServiceModel.WebHooks.Security
                 throw new AuthenticationException("Signature is invalid.");
             }
 
-            return new ClaimsIdentity(credential.Id);
+            return new ClaimsIdentity(new[] { new Claim(ClaimTypes.Name, credential.Id) }, Scheme.Name);
         }
     }
 }

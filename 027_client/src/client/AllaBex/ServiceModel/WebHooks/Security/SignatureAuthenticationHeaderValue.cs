@@ -67,7 +67,7 @@ namespace RenraRa.AllaBex.ServiceModel.WebHooks.Security
             try
             {
                 result = Parse(input);
-                return true;
+                return result != null;
             }
             catch
             {

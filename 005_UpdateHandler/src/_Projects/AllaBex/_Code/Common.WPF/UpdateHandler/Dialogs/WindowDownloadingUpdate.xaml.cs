@@ -30,6 +30,7 @@ namespace RenraRa.AllaBex.Common.WPF.UpdateHandler.Dialogs
 
             // first get file from CDN
             var streamingDownload = await installerDownloadClient.DownloadInstallerAsync(updateStatus.Name);
+            await using var downloadStream = streamingDownload.Stream;
 
             var installerBytes = new byte[streamingDownload.Length];
             var totalBytesDownloaded = 0;
@@ -53,8 +54,8 @@ namespace RenraRa.AllaBex.Common.WPF.UpdateHandler.Dialogs
                 await ProgressBarDownload.Dispatcher.InvokeAsync(() => ProgressBarDownload.Value = percentage);
             }
 
-            // if available, verify MD5
-            if (streamingDownload.MD5 != null && !MD5.HashData(installerBytes).SequenceEqual(streamingDownload.MD5))
+            // verify MD5: a download without one is not run
+            if (streamingDownload.MD5 == null || !MD5.HashData(installerBytes).SequenceEqual(streamingDownload.MD5))
             {
                 throw new Exceptions.DownloadFailedException("MD5 Checksum mismatch after download");
             }
