@@ -208,12 +208,13 @@ namespace RenraRa.AllaBex.Common.Mutex
             if (!string.IsNullOrEmpty(LeaseId))
             {
                 // stop renewing the lease before it is released
-                using (RenewalCancellation)
+                if (RenewalCancellation != null)
                 {
-                    RenewalCancellation?.Cancel();
-                    await Task.WhenAny(RenewalTask ?? Task.CompletedTask);
+                    RenewalCancellation.Cancel();
+                    await Task.WhenAny(RenewalTask);
+                    RenewalCancellation.Dispose();
+                    RenewalCancellation = null;
                 }
-                RenewalCancellation = null;
 
                 var blobClient = ContainerClient.GetBlobClient($"DistributedMutex/{Key}");
                 var leaseClient = blobClient.GetBlobLeaseClient(LeaseId);
