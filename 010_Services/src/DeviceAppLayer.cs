@@ -398,26 +398,40 @@ namespace RenraRa.AllaBex.GulliverEndUserTools.Common
             }
         }
 
-        private void RefreshWifiStatus(CancellationToken cancellationToken = default)
+        private async void RefreshWifiStatus(CancellationToken cancellationToken = default)
         {
             if (SelectedDevice is IRwxDevice dev)
             {
                 using (var linkedCTS = CancellationTokenSource.CreateLinkedTokenSource
                     (ApplicationClosingCancellation.Token, cancellationToken))
                 {
-                    dev.RefreshWiFiStatusAsync(linkedCTS.Token);
+                    try
+                    {
+                        await dev.RefreshWiFiStatusAsync(linkedCTS.Token);
+                    }
+                    catch (Exception ex)
+                    {
+                        logger.LogWarning(ex, "Unable to refresh the WiFi status of {serialNumber}", dev.SerialNumber);
+                    }
                 }
             }
         }
 
-        private void RefreshWifiNetworks(CancellationToken cancellationToken = default)
+        private async void RefreshWifiNetworks(CancellationToken cancellationToken = default)
         {
             if (SelectedDevice is IRwxDevice dev)
             {
                 using (var linkedCTS = CancellationTokenSource.CreateLinkedTokenSource
                     (ApplicationClosingCancellation.Token, cancellationToken))
                 {
-                    dev.RefreshScanWiFiNetworksAsync(linkedCTS.Token);
+                    try
+                    {
+                        await dev.RefreshScanWiFiNetworksAsync(linkedCTS.Token);
+                    }
+                    catch (Exception ex)
+                    {
+                        logger.LogWarning(ex, "Unable to refresh the WiFi networks of {serialNumber}", dev.SerialNumber);
+                    }
                 }
             }
         }

@@ -74,13 +74,17 @@ namespace RenraRa.AllaBex.RWDeviceServiceClient
         public async Task<Job> CreateJobAsync(Job job)
         {
             this.ClearRunningJobCache(job.SerialNo ?? string.Empty);
-            return await this.ServiceClient.PostAsync<Job>("api/job", job);
+            var result = await this.ServiceClient.PostAsync<Job>("api/job", job);
+            this.ClearRunningJobCache(job.SerialNo ?? string.Empty);
+            return result;
         }
 
         public async Task<Job> UpdateJobAsync(Job job)
         {
             this.ClearRunningJobCache(job.SerialNo ?? string.Empty);
-            return await this.ServiceClient.PutAsync<Job>("api/job", job);
+            var result = await this.ServiceClient.PutAsync<Job>("api/job", job);
+            this.ClearRunningJobCache(job.SerialNo ?? string.Empty);
+            return result;
         }
 
         private void ClearRunningJobCache(string serialNo)

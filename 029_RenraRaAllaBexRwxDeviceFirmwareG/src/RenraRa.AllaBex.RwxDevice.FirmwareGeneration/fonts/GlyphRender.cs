@@ -48,7 +48,7 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareGeneration.fonts
                 }
                 if (show_right)
                 {
-                    dc.DrawGeometry(Brushes.Blue, null, new RectangleGeometry(new Rect(start.X + g.right, 0, 1, size.Height)));
+                    dc.DrawGeometry(Brushes.Blue, null, new RectangleGeometry(new Rect(start.X + g.adv_width - g.right, 0, 1, size.Height)));
                 }
                 if (show_top)
                 {
@@ -56,7 +56,7 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareGeneration.fonts
                 }
                 if (show_bottom)
                 {
-                    dc.DrawGeometry(Brushes.Blue, null, new RectangleGeometry(new Rect(0, g.bottom + start.Y, size.Width, 1)));
+                    dc.DrawGeometry(Brushes.Blue, null, new RectangleGeometry(new Rect(0, g.adv_height - g.bottom + start.Y, size.Width, 1)));
                 }
                 if (g.pixels != null)
                 {

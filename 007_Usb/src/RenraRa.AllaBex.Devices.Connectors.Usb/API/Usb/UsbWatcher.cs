@@ -52,8 +52,10 @@ public sealed class UsbWatcher : UsbWatcherBase {
             return;
         }
 
-        if (Filters.Count > 0 && Filters.Any(predicate: x => x(arg: descriptor)) is false) {
-            return;
+        lock (Locker) {
+            if (Filters.Count > 0 && Filters.Any(predicate: x => x(arg: descriptor)) is false) {
+                return;
+            }
         }
 
         string subKey = $"SYSTEM\\CurrentControlSet\\Enum\\{descriptor.DeviceId}\\Device Parameters";

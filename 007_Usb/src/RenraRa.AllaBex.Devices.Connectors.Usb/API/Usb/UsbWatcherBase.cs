@@ -16,7 +16,7 @@ public interface IUsbWatcher {
 [SupportedOSPlatform(platformName: "windows")]
 public abstract class UsbWatcherBase : IUsbWatcher, IDisposable {
 
-    private static readonly object Locker = new object();
+    protected static readonly object Locker = new object();
 
 
     private readonly IDeviceFactory _deviceFactory;

@@ -47,10 +47,12 @@ namespace RenraRa.AllaBex.DfuDevice
 						{
 							throw new InvalidProgramException("Device not found", e);
 						}
-
-						if (progressEventHandler != null)
+						finally
 						{
-							device.DownloadProgressChanged -= progressEventHandler;
+							if (progressEventHandler != null)
+							{
+								device.DownloadProgressChanged -= progressEventHandler;
+							}
 						}
 
 						await device.Reboot(cancellationToken);
@@ -104,10 +106,12 @@ namespace RenraRa.AllaBex.DfuDevice
 						{
 							throw new InvalidProgramException("Device not found", e);
 						}
-
-						if (progressEventHandler != null)
+						finally
 						{
-							device.DownloadProgressChanged -= progressEventHandler;
+							if (progressEventHandler != null)
+							{
+								device.DownloadProgressChanged -= progressEventHandler;
+							}
 						}
 
 						await device.Reboot(cancellationToken);
@@ -185,6 +189,10 @@ namespace RenraRa.AllaBex.DfuDevice
 					catch (IOException e)
 					{
 						throw new Exception("ResetFlash: USB transfer failed", e);
+					}
+					finally
+					{
+						device.DownloadProgressChanged -= progressEventHandler;
 					}
 				}, CancellationToken.None);
 			}

@@ -134,6 +134,11 @@ namespace RenraRa.AllaBex.GulliverEndUserTools.DeviceSetupUtility
                     break;
                 }
             }
+
+            foreach (var otherRunningInstance in otherRunningInstances)
+            {
+                otherRunningInstance.Dispose();
+            }
         }
     }
 }

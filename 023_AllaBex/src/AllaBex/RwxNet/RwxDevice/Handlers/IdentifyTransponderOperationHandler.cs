@@ -17,7 +17,7 @@ namespace RenraRa.AllaBex.RwxDevice.Handlers
                 await rwxDevice.StopTaskAsync("TransponderIdentification", cancellationToken);
             }
 
-            _ = rwxDevice.StartTaskAsync("TransponderIdentification", function: 0, cancellationToken);
+            await rwxDevice.StartTaskAsync("TransponderIdentification", function: 0, cancellationToken);
         }
     }
 }
