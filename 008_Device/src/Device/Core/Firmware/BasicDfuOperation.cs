@@ -170,10 +170,6 @@ namespace RenraRa.AllaBex.DfuDevice
 						await device.WriteBytes(memory_range.Name, image_data, cancellationToken, md.StartAddress - (uint)memory_range.StartAddress);
 
 						await device.WriteBytes(memory_range.Name, image_data, cancellationToken, backup_partition.StartAddress - (uint)memory_range.StartAddress);
-						if (progressEventHandler != null)
-						{
-							device.DownloadProgressChanged -= progressEventHandler;
-						}
 
 						await device.Reboot(cancellationToken);
 					}
@@ -192,7 +188,10 @@ namespace RenraRa.AllaBex.DfuDevice
 					}
 					finally
 					{
-						device.DownloadProgressChanged -= progressEventHandler;
+						if (progressEventHandler != null)
+						{
+							device.DownloadProgressChanged -= progressEventHandler;
+						}
 					}
 				}, CancellationToken.None);
 			}
