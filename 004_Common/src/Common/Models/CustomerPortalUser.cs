@@ -8,6 +8,6 @@ namespace RenraRa.AllaBex.Common.Model
         public bool IgnoreEmail { get; set; }
         public bool IgnoreServiceBusMessage { get; set; }
         public string Application { get; set; }
-        public List<System.Guid> AgreementIds { get; set; }
+        public List<Guid> AgreementIds { get; set; }
     }
 }
