@@ -1,9 +1,0 @@
-namespace RenraRa.AllaBex.Common.Model
-{
-    public class BlobDownload
-    {
-        public string OriginalName { get; set; }
-        public byte[] Content { get; set; }
-        public long ContentLength { get; set; }
-    }
-}
