@@ -113,11 +113,11 @@ namespace RenraRa.AllaBex.Common.Util
 					client = IsExternalApi ? "External API" : "Web(Admin/Customer) & Mobile";
 				}
 
-				var controllerNames = type.GetMethods().Where(m => m.GetCustomAttributes(false).Any(ca => ca.GetType() != typeof(NonActionAttribute) && (ca.GetType().ToString().Contains("Route") || ca.GetType() == typeof(RouteAttribute) || ca.GetType() == typeof(HttpGetAttribute) || ca.GetType() == typeof(HttpPostAttribute) || ca.GetType() == typeof(HttpDeleteAttribute) || ca.GetType() == typeof(HttpPutAttribute) || ca.GetType() == typeof(HttpPatchAttribute))));
+				var actionMethods = type.GetMethods().Where(m => m.GetCustomAttributes(false).Any(ca => ca.GetType() != typeof(NonActionAttribute) && (ca.GetType().ToString().Contains("Route") || ca.GetType() == typeof(RouteAttribute) || ca.GetType() == typeof(HttpGetAttribute) || ca.GetType() == typeof(HttpPostAttribute) || ca.GetType() == typeof(HttpDeleteAttribute) || ca.GetType() == typeof(HttpPutAttribute) || ca.GetType() == typeof(HttpPatchAttribute))));
 
-				foreach (var controller in controllerNames)
+				foreach (var actionMethod in actionMethods)
 				{
-					var attributes = controller.GetCustomAttributes(false).Where(ca => ca.GetType() != typeof(NonActionAttribute)).Where(ca => ca.GetType().ToString().Contains("Route") || ca.GetType() == typeof(RouteAttribute) || ca.GetType() == typeof(HttpGetAttribute) || ca.GetType() == typeof(HttpPostAttribute) || ca.GetType() == typeof(HttpDeleteAttribute) || ca.GetType() == typeof(HttpPutAttribute) || ca.GetType() == typeof(HttpPatchAttribute))?.ToList();
+					var attributes = actionMethod.GetCustomAttributes(false).Where(ca => ca.GetType() != typeof(NonActionAttribute)).Where(ca => ca.GetType().ToString().Contains("Route") || ca.GetType() == typeof(RouteAttribute) || ca.GetType() == typeof(HttpGetAttribute) || ca.GetType() == typeof(HttpPostAttribute) || ca.GetType() == typeof(HttpDeleteAttribute) || ca.GetType() == typeof(HttpPutAttribute) || ca.GetType() == typeof(HttpPatchAttribute))?.ToList();
 
 					if (attributes == null || !attributes.Any())
 					{
@@ -129,7 +129,7 @@ namespace RenraRa.AllaBex.Common.Util
 					apiDetails.ControllerName = type.Name;
 					try
 					{
-						var prms = controller.GetParameters().Select(p => new { Param = ReplaceReflectionDataType(p.ParameterType.ToString(), p.Name) }).ToList();
+						var prms = actionMethod.GetParameters().Select(p => new { Param = ReplaceReflectionDataType(p.ParameterType.ToString(), p.Name) }).ToList();
 
 						methodParams = string.Empty;
 						prms.ForEach(p =>
@@ -140,7 +140,7 @@ namespace RenraRa.AllaBex.Common.Util
 						{
 							methodParams = methodParams.Remove(methodParams.Length - 1);
 						}
-						apiDetails.ParamDetails = ReplaceMethodReturnType(controller.ToString());
+						apiDetails.ParamDetails = ReplaceMethodReturnType(actionMethod.ToString());
 						var pos = apiDetails.ParamDetails.IndexOf("(", 1);
 						apiDetails.ParamDetails = apiDetails.ParamDetails.Remove(pos) + "(" + methodParams + ")";
 
@@ -183,14 +183,14 @@ namespace RenraRa.AllaBex.Common.Util
 							}
 							else
 							{
-								apiDetails.Method = route + "/" + controller.Name;
+								apiDetails.Method = route + "/" + actionMethod.Name;
 							}
 						}
 						else
 						{
 							apiDetails.Client = client;
 							apiDetails.Http = "GET";
-							apiDetails.Method = route + "/" + controller.Name;
+							apiDetails.Method = route + "/" + actionMethod.Name;
 						}
 
 						if (apiDetails.Http.Equals("GET"))

@@ -214,8 +214,8 @@ namespace RenraRa.AllaBex.Common.Util
             }
 
             var epoch = new DateTime(1970, 1, 1);
-            var dateTime = (UInt32)date.Subtract(epoch).TotalSeconds;
-            return dateTime;
+            var elapsedSeconds = (UInt32)date.Subtract(epoch).TotalSeconds;
+            return elapsedSeconds;
         }
 
         public static DateTime IntToDate(UInt32 elapsedSeconds)
