@@ -8,7 +8,7 @@ namespace RenraRa.AllaBex.Common.Extensions
     {
         public static string PascalToSpaceSeparated(this string val)
         {
-            return MyRegex2().Replace(val, m => $"{m.Value[0]} {m.Value[1]}");
+            return LowerUpperPairRegex().Replace(val, m => $"{m.Value[0]} {m.Value[1]}");
         }
 
         public static string ReverseString(this string s)
@@ -64,19 +64,19 @@ namespace RenraRa.AllaBex.Common.Extensions
         {
             if (string.IsNullOrEmpty(text)) return text;
             
-            return MyRegex1().Replace(text, " ");
+            return WhitespaceRegex().Replace(text, " ");
         }
 
         public static string ExtractNumbersOnly(this string s)
         {
-            return MyRegex3().Replace(s, "");
+            return NonDigitRegex().Replace(s, "");
         }
 
         [GeneratedRegex(@"\s+")]
-        private static partial Regex MyRegex1();
+        private static partial Regex WhitespaceRegex();
         [GeneratedRegex(@"[a-z][A-Z]")]
-        private static partial Regex MyRegex2();
+        private static partial Regex LowerUpperPairRegex();
         [GeneratedRegex("[^0-9]")]
-        private static partial Regex MyRegex3();
+        private static partial Regex NonDigitRegex();
     }
 }
