@@ -87,16 +87,16 @@ namespace RenraRa.AllaBex.GulliverEndUserTools.DeviceSetupUtility
             {
                 ExecuteOnUI(() =>
                 {
-                    List<RwxDevice.Model.WiFiNetwork> l1 = scan.Networks.ToList();
-                    List<RwxDevice.Model.WiFiNetwork> l2 = new List<RwxDevice.Model.WiFiNetwork>();
+                    List<RwxDevice.Model.WiFiNetwork> scannedNetworks = scan.Networks.ToList();
+                    List<RwxDevice.Model.WiFiNetwork> shownNetworks = new List<RwxDevice.Model.WiFiNetwork>();
 
 
                     foreach (var item in ComboBoxWifi.Items)
                     {
-                        l2.Add((item as ComboBoxItem)?.Content as RwxDevice.Model.WiFiNetwork);
+                        shownNetworks.Add((item as ComboBoxItem)?.Content as RwxDevice.Model.WiFiNetwork);
                     }
 
-                    if (!l1.SequenceEqual(l2))
+                    if (!scannedNetworks.SequenceEqual(shownNetworks))
                     {
                         ComboBoxWifi.Items.Clear();
 
@@ -176,7 +176,7 @@ namespace RenraRa.AllaBex.GulliverEndUserTools.DeviceSetupUtility
             return Task.CompletedTask;
         }
 
-        public void ExecuteOnUI(Action a, int timeout = 0)
+        public void ExecuteOnUI(Action action, int timeout = 0)
         {
             var app = Application.Current;
             if (app != null)
@@ -187,17 +187,17 @@ namespace RenraRa.AllaBex.GulliverEndUserTools.DeviceSetupUtility
                     {
                         using (var cs = new CancellationTokenSource(TimeSpan.FromMilliseconds(timeout)))
                         {
-                            app.Dispatcher.InvokeAsync(a, System.Windows.Threading.DispatcherPriority.SystemIdle, cs.Token);
+                            app.Dispatcher.InvokeAsync(action, System.Windows.Threading.DispatcherPriority.SystemIdle, cs.Token);
                         }
                     }
                     else
                     {
-                        app.Dispatcher.InvokeAsync(a, System.Windows.Threading.DispatcherPriority.SystemIdle);
+                        app.Dispatcher.InvokeAsync(action, System.Windows.Threading.DispatcherPriority.SystemIdle);
                     }
                 }
                 else
                 {
-                    a();
+                    action();
                 }
             }
         }
