@@ -22,8 +22,8 @@ public class OperationResolver : IOperationResolver,IOperationRegistry,IMessageT
         types[ operation.Name ] = typeof( DeviceMessage<> ).MakeGenericType( returnType );
 
         // register the operation handler
-        var operationHandler = operation.HandlerType ?? typeof( DeviceOperationHandler<> ).MakeGenericType( returnType );
-        handlers[ operation.Name ] = handlerFactory( operationHandler );
+        var handlerType = operation.HandlerType ?? typeof( DeviceOperationHandler<> ).MakeGenericType( returnType );
+        handlers[ operation.Name ] = handlerFactory( handlerType );
     }
 
     public IDeviceOperationHandler ResolveHandler ( string operation ) => handlers.TryGetValue( operation, out var handler )

@@ -31,7 +31,6 @@ public class DeviceMessageSerializer : IMessageSerializer
             ContractResolver = contractResolver
         };
 
-        this.typeResolver = typeResolver;
         this.serializer = JsonSerializer.Create(settings);
     }
 
@@ -100,14 +99,14 @@ public class DeviceMessageSerializer : IMessageSerializer
     private DeviceMessage ConvertToMessage(JObject obj, int flags)
     {
         string? operation = obj.GetValueOrDefault<string?>("Operation");
-        Type t = typeResolver.ResolveMessageType(operation!);
+        Type messageType = typeResolver.ResolveMessageType(operation!);
 
         if (!obj.ContainsKey("Id"))
         {
             obj["Id"] = Guid.Empty;
         }
 
-        var msg = (DeviceMessage)obj.ToObject(t, serializer)!;
+        var msg = (DeviceMessage)obj.ToObject(messageType, serializer)!;
         msg.Flags = (MessageFlags)flags;
         msg.Code = obj.GetValueOrDefault<int>("Code");
         msg.Severity = obj.GetValueOrDefault<int>("Severity");
