@@ -100,12 +100,12 @@ public readonly struct UsbDeviceDescriptor : IEquatable<UsbDeviceDescriptor> {
 
     /// <inheritdoc />
     public override int GetHashCode() {
-        int hc = EqualityComparer<int>.Default.GetHashCode(_vendorId);
-        hc = hc * -1521134295 + EqualityComparer<int>.Default.GetHashCode(_productId);
-        hc = hc * -1521134295 + EqualityComparer<string>.Default.GetHashCode(_instanceId);
-        hc = hc * -1521134295 + EqualityComparer<string>.Default.GetHashCode(_interface);
-        hc = hc * -1521134295 + EqualityComparer<string>.Default.GetHashCode(_deviceId);
-        return hc;
+        int hashCode = EqualityComparer<int>.Default.GetHashCode(_vendorId);
+        hashCode = hashCode * -1521134295 + EqualityComparer<int>.Default.GetHashCode(_productId);
+        hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(_instanceId);
+        hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(_interface);
+        hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(_deviceId);
+        return hashCode;
     }
 
     /// <inheritdoc />
