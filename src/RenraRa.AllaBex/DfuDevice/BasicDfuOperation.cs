@@ -283,9 +283,9 @@ namespace RenraRa.AllaBex.DfuDevice
 				await Task.Delay(TimeSpan.FromMilliseconds(1), token);
 			}
 
-			if (device is IRwxDevice phisicalXODevice)
+			if (device is IRwxDevice rwxDevice)
 			{
-				await phisicalXODevice.GetStatusAsync(token);
+				await rwxDevice.GetStatusAsync(token);
 			}
 
 			return device;
@@ -311,13 +311,13 @@ namespace RenraRa.AllaBex.DfuDevice
 				throw new OperationCanceledException();
 			}
 
-			if (device is IRwxDevice phisicalXODevice && phisicalXODevice.IsConnected && !phisicalXODevice.IsConnecting)
+			if (device is IRwxDevice rwxDevice && rwxDevice.IsConnected && !rwxDevice.IsConnecting)
 			{
 				Console.WriteLine("send reboot to dfu command");
 
-				await phisicalXODevice.RebootExtendedDFUAsync(token);
+				await rwxDevice.RebootExtendedDFUAsync(token);
 
-				while (phisicalXODevice.IsConnected && !token.IsCancellationRequested)
+				while (rwxDevice.IsConnected && !token.IsCancellationRequested)
 				{
 					await Task.Delay(1, token);
 				}

@@ -134,10 +134,10 @@ namespace RenraRa.AllaBex.DfuDevice
 		private UsbDfuDevice dfu_device;
 		private NamedLayout[] layouts;
 
-		public GulliverDFU(string serialNumber, Uri uRI)
+		public GulliverDFU(string serialNumber, Uri connectionUri)
 		{
 			SerialNumber = serialNumber;
-			ConnectionUri = uRI;
+			ConnectionUri = connectionUri;
 		}
 
 		public async Task WaitForConnectionAsync(TimeSpan timeout, CancellationToken cancellationToken = default)
@@ -478,15 +478,15 @@ namespace RenraRa.AllaBex.DfuDevice
 
 		public MasterBootRecord CreateMBR()
 		{
-			var c = GetLayout("SerialFlash", out _);
-			return new MasterBootRecord((uint)c.StartAddress, (uint)c.EndAddress);
+			var layout = GetLayout("SerialFlash", out _);
+			return new MasterBootRecord((uint)layout.StartAddress, (uint)layout.EndAddress);
 		}
 
 		public static bool IsReleaseMBR(MasterBootRecord mbr)
 		{
-			MasterBootRecord releaeMBR = DefaultMasterBootRecord.GetReleaseMBR();
+			MasterBootRecord releaseMBR = DefaultMasterBootRecord.GetReleaseMBR();
 			byte[] data = mbr.Serialize();
-			byte[] releaseData = releaeMBR.Serialize();
+			byte[] releaseData = releaseMBR.Serialize();
 			return data.SequenceEqual(releaseData);
 
 		}
