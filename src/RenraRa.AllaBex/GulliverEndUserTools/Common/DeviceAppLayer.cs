@@ -103,9 +103,9 @@ namespace RenraRa.AllaBex.GulliverEndUserTools.Common
         {
             try
             {
-                if(e.Device is IRwxDevice temp)
+                if(e.Device is IRwxDevice connectedDevice)
                 {
-                    await temp.GetStatusAsync();
+                    await connectedDevice.GetStatusAsync();
                 }
 
                 if(e.Device is not null)
