@@ -34,7 +34,7 @@ namespace RenraRa.AllaBex.GulliverSecurity.Services.SymmetricKeyCrypto
             var iv = new uint[]
             {
                 (uint)(region_id & 0x03) << 28 | abs_flash_pos >> 4,
-                (uint)(version),
+                version,
                 (uint)(nonce),
                 (uint)(nonce >> 32)
             }.SelectMany(IVToBytes).ToArray();
@@ -45,10 +45,10 @@ namespace RenraRa.AllaBex.GulliverSecurity.Services.SymmetricKeyCrypto
 
         private static SymmetricAlgorithm CreateAlgorithm()
         {
-            var a = Aes.Create();
-            a.Mode = CipherMode.ECB;
-            a.Padding = PaddingMode.Zeros;
-            return a;
+            var aes = Aes.Create();
+            aes.Mode = CipherMode.ECB;
+            aes.Padding = PaddingMode.Zeros;
+            return aes;
         }
     }
 }
