@@ -60,9 +60,7 @@ namespace RenraRa.AllaBex.GulliverSecurity.Extensions
             keyBlob.AddRange(bytesParamData);
             keyBlob.AddRange(publicKeyBytes);
 
-            var key = CngKey.Import(keyBlob.ToArray(), CngKeyBlobFormat.EccPublicBlob);
-
-            return key;
+            return CngKey.Import(keyBlob.ToArray(), CngKeyBlobFormat.EccPublicBlob);
         }
 
         /// <summary>
@@ -97,9 +95,7 @@ namespace RenraRa.AllaBex.GulliverSecurity.Extensions
             keyBlob.AddRange(bytesParamData);
             keyBlob.AddRange(privateKeyBytes);
 
-            var key = CngKey.Import(keyBlob.ToArray(), CngKeyBlobFormat.EccPrivateBlob);
-
-            return key;
+            return CngKey.Import(keyBlob.ToArray(), CngKeyBlobFormat.EccPrivateBlob);
         }
 
         /// <summary>
