@@ -51,7 +51,6 @@ namespace RenraRa.AllaBex.MyKeysProApiClient
         {
             return services.AddApiClient<IMyKeysProApiClient, MyKeysProApiClient>("MyKeysProApi", options =>
             {
-                var api = new ApiClientOptions();
             }).AddErrorHandlers();
         }
     }
