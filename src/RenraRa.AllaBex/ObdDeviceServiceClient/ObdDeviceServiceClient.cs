@@ -17,8 +17,8 @@ namespace RenraRa.AllaBex.ObdDeviceServiceClient
 
         public async Task<bool> CheckConnectionAsync()
         {
-            var s = await ServiceClient.GetAsync("api/HeartBeat");
-            return s.IsSuccessStatusCode;
+            var response = await ServiceClient.GetAsync("api/HeartBeat");
+            return response.IsSuccessStatusCode;
         }
 
         public async Task<ObdDevice> GetDeviceFromProductionId(Guid productionId)
@@ -73,15 +73,15 @@ namespace RenraRa.AllaBex.ObdDeviceServiceClient
 
         public async Task StoreProductionTestResultAsync(ProductionTestResult result)
         {
-            var r = await ServiceClient.PostAsync("api/ProductionTest", JsonContent.FromObject(result));
-            r.EnsureSuccessStatusCode();
+            var response = await ServiceClient.PostAsync("api/ProductionTest", JsonContent.FromObject(result));
+            response.EnsureSuccessStatusCode();
         }
 
         public async Task<byte[]> GetAesKeysAsync(string serialNo)
         {
-            var r = await ServiceClient.GetAsync($"api/ObdDevice/Keys/{serialNo}");
-            r.EnsureSuccessStatusCode();
-            return await r.Content.ReadAsByteArrayAsync();
+            var response = await ServiceClient.GetAsync($"api/ObdDevice/Keys/{serialNo}");
+            response.EnsureSuccessStatusCode();
+            return await response.Content.ReadAsByteArrayAsync();
         }
 
         public async Task<FirmwareFileInfo> GetProductionFirmwareInfoAsync()
@@ -91,9 +91,9 @@ namespace RenraRa.AllaBex.ObdDeviceServiceClient
 
         public async Task<byte[]> GetProductionFirmwareFileAsync()
         {
-            var r = await ServiceClient.GetAsync("api/Firmware/Production");
-            r.EnsureSuccessStatusCode();
-            return await r.Content.ReadAsByteArrayAsync();
+            var response = await ServiceClient.GetAsync("api/Firmware/Production");
+            response.EnsureSuccessStatusCode();
+            return await response.Content.ReadAsByteArrayAsync();
         }
 
         public async Task<FirmwareFileInfo> GetBootloaderFirmwareInfoAsync(string productType)
@@ -103,9 +103,9 @@ namespace RenraRa.AllaBex.ObdDeviceServiceClient
 
         public async Task<byte[]> GetBootloaderFirmwareFileAsync(string productType)
         {
-            var r = await ServiceClient.GetAsync($"api/Firmware/Bootloader/{productType}");
-            r.EnsureSuccessStatusCode();
-            return await r.Content.ReadAsByteArrayAsync();
+            var response = await ServiceClient.GetAsync($"api/Firmware/Bootloader/{productType}");
+            response.EnsureSuccessStatusCode();
+            return await response.Content.ReadAsByteArrayAsync();
         }
 
         public async Task<FirmwareFileInfo> GetApplicationFirmwareInfoAsync(string serialNo)
@@ -115,16 +115,16 @@ namespace RenraRa.AllaBex.ObdDeviceServiceClient
 
         public async Task<byte[]> GetApplicationFirmwareFileAsync(string serialNo)
         {
-            var r = await ServiceClient.GetAsync($"api/Firmware/Application/{serialNo}");
-            r.EnsureSuccessStatusCode();
-            return await r.Content.ReadAsByteArrayAsync();
+            var response = await ServiceClient.GetAsync($"api/Firmware/Application/{serialNo}");
+            response.EnsureSuccessStatusCode();
+            return await response.Content.ReadAsByteArrayAsync();
         }
 
         public async Task<byte[]> GetApplicationFirmwareSignatureAsync(string serialNo)
         {
-            var r = await ServiceClient.GetAsync($"api/Firmware/Application/{serialNo}/Signature");
-            r.EnsureSuccessStatusCode();
-            return await r.Content.ReadAsByteArrayAsync();
+            var response = await ServiceClient.GetAsync($"api/Firmware/Application/{serialNo}/Signature");
+            response.EnsureSuccessStatusCode();
+            return await response.Content.ReadAsByteArrayAsync();
         }
 
         public async Task<List<FirmwareFileInfo>> GetESP32FirmwareInfoAsync(string serialNo)
@@ -134,9 +134,9 @@ namespace RenraRa.AllaBex.ObdDeviceServiceClient
 
         public async Task<byte[]> GetESP32FirmwareFileAsync(string serialNo, string fileName)
         {
-            var r = await ServiceClient.GetAsync($"api/Firmware/ESP32/{fileName}/{serialNo}");
-            r.EnsureSuccessStatusCode();
-            return await r.Content.ReadAsByteArrayAsync();
+            var response = await ServiceClient.GetAsync($"api/Firmware/ESP32/{fileName}/{serialNo}");
+            response.EnsureSuccessStatusCode();
+            return await response.Content.ReadAsByteArrayAsync();
         }
 
         public async Task<List<ImmoBlock>> GetDeviceTransponderImmoBlocksAsync(
