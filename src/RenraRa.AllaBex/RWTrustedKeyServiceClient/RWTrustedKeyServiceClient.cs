@@ -52,9 +52,9 @@ namespace RenraRa.AllaBex.RWTrustedKeyServiceClient
         {
             var cacheIdentifier = $"EnvironmentPublicKey";
 
-            if (cache.TryGetValue(cacheIdentifier, out byte[] k))
+            if (cache.TryGetValue(cacheIdentifier, out byte[] cachedKey))
             {
-                return k;
+                return cachedKey;
             }
 
             var response = await ServiceClient.GetAsync($"/api/PublicKey/Environment");
@@ -74,9 +74,9 @@ namespace RenraRa.AllaBex.RWTrustedKeyServiceClient
         public async Task<byte[]> GetRootPublicKey()
         {
             var cacheIdentifier = $"RootPublicKey";
-            if (cache.TryGetValue(cacheIdentifier, out byte[] k))
+            if (cache.TryGetValue(cacheIdentifier, out byte[] cachedKey))
             {
-                return k;
+                return cachedKey;
             }
 
             var response = await ServiceClient.GetAsync($"/api/PublicKey/Root");
