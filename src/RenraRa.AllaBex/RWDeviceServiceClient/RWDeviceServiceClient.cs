@@ -34,8 +34,8 @@ namespace RenraRa.AllaBex.RWDeviceServiceClient
 
         private readonly ILogger<RWDeviceServiceClient> logger;
 
-        public RWDeviceServiceClient(IServiceClient ServiceClient, IMemoryCache memoryCache, ILogger<RWDeviceServiceClient> logger)
-            : base(ServiceClient)
+        public RWDeviceServiceClient(IServiceClient serviceClient, IMemoryCache memoryCache, ILogger<RWDeviceServiceClient> logger)
+            : base(serviceClient)
         {
             this.memoryCache = memoryCache;
             this.logger = logger;
@@ -438,8 +438,7 @@ namespace RenraRa.AllaBex.RWDeviceServiceClient
 
             response.EnsureSuccessStatusCode();
 
-            var jo = JsonConvert.DeserializeObject<DfuImage>(await response.Content.ReadAsStringAsync());
-            return jo;
+            return JsonConvert.DeserializeObject<DfuImage>(await response.Content.ReadAsStringAsync());
         }
 
         public Task<uint> GetLatestDfuPackageVersionAsync()
