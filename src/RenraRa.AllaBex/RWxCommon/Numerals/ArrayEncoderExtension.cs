@@ -38,10 +38,10 @@ namespace RenraRa.AllaBex.RWxCommon.Numerals
 
         public static byte[] DecodeToByteArr(this NumeralEncoder encoder, String value)
         {
-            BigInteger a = encoder.Decode(value);
+            BigInteger number = encoder.Decode(value);
             int count = value.TakeWhile(c => c == encoder.Digits[0]).Count();
             var addedLeadingZeros = Enumerable.Repeat((byte)0, count);
-            var decodedValue = a.ToByteArray().Reverse().SkipWhile(b => b == 0).ToArray();
+            var decodedValue = number.ToByteArray().Reverse().SkipWhile(b => b == 0).ToArray();
             return addedLeadingZeros.Concat(decodedValue).ToArray();
         }
     }
