@@ -425,35 +425,35 @@ namespace RenraRa.AllaBex.RwxDevice
         /// <exception cref="InvalidOperationException">The device replied to a partial chunked transfer</exception>
         public async Task<BlobData> WiFiParamsAsync(string operation, BlobData blob, CancellationToken cancellationToken = default)
         {
-            int bk = 4096;
+            int blockSize = 4096;
             byte[] data = blob?.Blob;
 
-            int blocks = ((data?.Length ?? 0) + (bk - 1)) / bk;
+            int blocks = ((data?.Length ?? 0) + (blockSize - 1)) / blockSize;
 
             if (blocks > 1)
             {
-                byte[] b = new byte[bk];
-                Array.Copy(data, 0, b, 0, bk);
+                byte[] block = new byte[blockSize];
+                Array.Copy(data, 0, block, 0, blockSize);
 
                 // Reset to zero
-                var rep = await ExecuteAsync<BlobData>(RwxOperation.WiFiParams, new { op = "reset", data = b, blocks }, cancellationToken);
+                var rep = await ExecuteAsync<BlobData>(RwxOperation.WiFiParams, new { op = "reset", data = block, blocks }, cancellationToken);
                 if (rep?.Blob != null) throw new InvalidOperationException("device provided reply to a partial chunked transfer");
 
                 for (int i = 1; i < blocks; i++)
                 {
-                    int cnt = bk;
+                    int cnt = blockSize;
                     if (i == blocks - 1)
                     {
-                        cnt = data.Length - i * bk;
-                        b = new byte[cnt];
-                        Array.Copy(data, i * bk, b, 0, cnt);
+                        cnt = data.Length - i * blockSize;
+                        block = new byte[cnt];
+                        Array.Copy(data, i * blockSize, block, 0, cnt);
                     }
                     else
                     {
-                        Array.Copy(data, i * bk, b, 0, cnt);
+                        Array.Copy(data, i * blockSize, block, 0, cnt);
                     }
 
-                    rep = await ExecuteAsync<BlobData>(RwxOperation.WiFiParams, new { op = operation, data = b, blocks, pos = i }, cancellationToken);
+                    rep = await ExecuteAsync<BlobData>(RwxOperation.WiFiParams, new { op = operation, data = block, blocks, pos = i }, cancellationToken);
                     if (i < blocks - 1 && rep?.Blob != null) throw new InvalidOperationException("device provided reply to a partial chunked transfer");
                 }
 
@@ -803,9 +803,9 @@ namespace RenraRa.AllaBex.RwxDevice
             return ExecuteAsync<TransponderInfo>(RwxOperation.Identify, new IdentifyArgs(type, timeout), cancellationToken);
         }
 
-        public Task SnoopInitAsync(string ProtocolType, string Serialnumber, CancellationToken cancellationToken = default)
+        public Task SnoopInitAsync(string protocolType, string serialNumber, CancellationToken cancellationToken = default)
         {
-            return ExecuteAsync<object>(RwxOperation.InitSnoop, new Model.Snoop.InitArgs(ProtocolType, Serialnumber), cancellationToken);
+            return ExecuteAsync<object>(RwxOperation.InitSnoop, new Model.Snoop.InitArgs(protocolType, serialNumber), cancellationToken);
         }
 
         /// <summary>

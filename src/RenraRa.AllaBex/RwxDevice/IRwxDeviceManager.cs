@@ -22,7 +22,7 @@ public interface IRwxDeviceManager
 
     bool TryGetDevice(Guid id, out IRwxDevice device);
 
-    Task<IRwxDevice> WaitForDeviceReconnection(string SerialNumber, CancellationToken cancellationToken = default);
+    Task<IRwxDevice> WaitForDeviceReconnection(string serialNumber, CancellationToken cancellationToken = default);
 }
 
 /// <summary>

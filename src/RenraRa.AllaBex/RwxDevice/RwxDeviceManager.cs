@@ -95,10 +95,10 @@ public class RwxDeviceManager : IRwxMutableDeviceManager, IApplicationUIInterfac
         if (!this.devices.TryGetValue(device.Id, out var existingDevice))
             return false;
 
-        foreach (var pair in device.ConnectionProperties!.Keys)
+        foreach (var key in device.ConnectionProperties!.Keys)
         {
-            if (!existingDevice.ConnectionProperties!.TryGetValue(pair, out var existingValue) ||
-                existingValue != device.ConnectionProperties![pair])
+            if (!existingDevice.ConnectionProperties!.TryGetValue(key, out var existingValue) ||
+                existingValue != device.ConnectionProperties![key])
                 return false;
         }
 
@@ -144,19 +144,19 @@ public class RwxDeviceManager : IRwxMutableDeviceManager, IApplicationUIInterfac
         this.DeviceDisconnected?.Invoke(this, new DeviceEventArgs(sender as IRwxDevice));
     }
 
-    public async Task<IRwxDevice> WaitForDeviceReconnection(string SerialNumber, CancellationToken cancellationToken = default)
+    public async Task<IRwxDevice> WaitForDeviceReconnection(string serialNumber, CancellationToken cancellationToken = default)
     {
         do
         {
             foreach (var device in Devices)
             {
-                if(device.IsConnected && SerialNumber.Equals(device.SerialNumber))
+                if(device.IsConnected && serialNumber.Equals(device.SerialNumber))
                     return device;
             }
 
             await Task.Delay(100, cancellationToken);
         } while (!cancellationToken.IsCancellationRequested);
 
-        throw new OperationCanceledException("device "+ SerialNumber+" did not reconnect");
+        throw new OperationCanceledException("device "+ serialNumber+" did not reconnect");
     }
 }
