@@ -307,8 +307,8 @@ public class FirmwarePackage
             byte[] content = null;
 
             if (
-                segment.ContainsKey((ulong)fpe.RelativeFlashPositionFromMetadata) &&
-                segment.ContainsKey(rel_address_of_end))
+                segment.ContainsAddress((ulong)fpe.RelativeFlashPositionFromMetadata) &&
+                segment.ContainsAddress(rel_address_of_end))
             {
                 content = new byte[fpe.FlashSize];
                 Array.Copy(segment.Data, fpe.RelativeFlashPositionFromMetadata,

@@ -20,7 +20,7 @@ public class Segment
     /// </summary>
     public ulong EndAddress => StartAddress + (ulong)Data.Length - 1;
 
-    public bool ContainsKey(ulong address)
+    public bool ContainsAddress(ulong address)
     {
         return address >= StartAddress && address <= EndAddress;
     }
