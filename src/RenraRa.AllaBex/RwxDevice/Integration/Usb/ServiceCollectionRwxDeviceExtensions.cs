@@ -18,7 +18,7 @@ public static class ServiceCollectionRwxDeviceExtensions
 {
 	public static IServiceCollection AddRwxDevice(this IServiceCollection services)
 	{
-		services.TryAddSingleton(sp => new OperationResolver(RwxOperation.All, (HandlerFactory)null));
+		services.TryAddSingleton(sp => new OperationResolver(RwxOperation.All, null));
 		services.TryAddSingleton<IMessageTypeResolver>(sp => sp.GetRequiredService<OperationResolver>());
 		services.TryAddSingleton<IOperationResolver>(sp => sp.GetRequiredService<OperationResolver>());
 
