@@ -57,8 +57,8 @@ internal class AzureQueueWebHookDispatcher : IWebHookDispatcher
 		}
 		message.Attempt++;
 		string content = JsonConvert.SerializeObject(message, SerializerSettings);
-		CloudQueueMessage message2 = new CloudQueueMessage(content);
+		CloudQueueMessage queueMessage = new CloudQueueMessage(content);
 		TimeSpan initialVisibilityDelay = BackOffStrategy.CalculateDelay(message.Attempt);
-		await queue.AddMessageAsync(message2, options.MaxTimeToLive, initialVisibilityDelay, null, null);
+		await queue.AddMessageAsync(queueMessage, options.MaxTimeToLive, initialVisibilityDelay, null, null);
 	}
 }

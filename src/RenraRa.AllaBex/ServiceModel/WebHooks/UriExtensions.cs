@@ -6,7 +6,7 @@ internal static class UriExtensions
 {
 	public static string ToNormalizedUri(this string uri)
 	{
-		return uri.TrimEnd(new char[1] { '/' });
+		return uri.TrimEnd('/');
 	}
 
 	public static string ToNormalizedString(this Uri uri)

@@ -63,12 +63,12 @@ public class WebHookSender : IWebHookSender
 			};
 			using HttpResponseMessage response = await httpClient.SendAsync(request, cancellationTokenSource.Token);
 			int statusCode = (int)response.StatusCode;
-			string content2 = await response.Content.ReadAsStringAsync();
-			return new WebHookResult(statusCode, content2, response.IsSuccessStatusCode);
+			string responseContent = await response.Content.ReadAsStringAsync();
+			return new WebHookResult(statusCode, responseContent, response.IsSuccessStatusCode);
 		}
-		catch (Exception arg)
+		catch (Exception ex)
 		{
-			return new WebHookResult(-1, arg.ToString(), success: false);
+			return new WebHookResult(-1, ex.ToString(), success: false);
 		}
 	}
 }

@@ -30,8 +30,8 @@ public static class WebHooksServiceCollectionExtensions
 			options.AllowSynchronousIO = true;
 		});
 		IServiceProvider serviceProvider = services.BuildServiceProvider();
-		IOptions<WebHookOptions> options2 = serviceProvider.GetRequiredService<IOptions<WebHookOptions>>();
-		KeyStore keyStore = new KeyStore(options2);
+		IOptions<WebHookOptions> webHookOptions = serviceProvider.GetRequiredService<IOptions<WebHookOptions>>();
+		KeyStore keyStore = new KeyStore(webHookOptions);
 		try
 		{
 			EncryptionHelper.KeyStore = keyStore;

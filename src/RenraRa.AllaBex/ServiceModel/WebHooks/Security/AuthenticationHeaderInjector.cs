@@ -31,8 +31,7 @@ namespace RenraRa.AllaBex.ServiceModel.WebHooks.Security
                 }
             }
 
-            var response = await base.SendAsync(request, cancellationToken);
-            return response;
+            return await base.SendAsync(request, cancellationToken);
         }
     }
 }

@@ -28,8 +28,7 @@ namespace RenraRa.AllaBex.ServiceModel.WebHooks.Security
         public async Task<Credential> GetCredentialAsync(Uri uri)
         {
             string key = GetKey(uri.ToNormalizedString());
-            var credential = await GetCredentialAsync(key);
-            return credential;
+            return await GetCredentialAsync(key);
         }
 
         public async Task<Credential> GetCredentialAsync(string id)

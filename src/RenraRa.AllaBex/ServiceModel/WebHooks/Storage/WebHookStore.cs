@@ -22,14 +22,12 @@ namespace RenraRa.AllaBex.ServiceModel.WebHooks.Storage
 
         public async Task<WebHook> GetWebHook(string eventName, Guid id)
         {
-            var result = await table.GetAsync(eventName, id.ToString());
-            return result;
+            return await table.GetAsync(eventName, id.ToString());
         }
 
         public async Task<IEnumerable<WebHook>> GetWebHooks()
         {
-            var result = await table.GetAllAsync();
-            return result;
+            return await table.GetAllAsync();
         }
 
         public async Task<IEnumerable<WebHook>> GetWebHooks(Uri endpoint)
@@ -39,14 +37,12 @@ namespace RenraRa.AllaBex.ServiceModel.WebHooks.Storage
                 Microsoft.WindowsAzure.Storage.Table.QueryComparisons.Equal,
                 endpoint.ToNormalizedString());
             var query = new Microsoft.WindowsAzure.Storage.Table.TableQuery<Microsoft.WindowsAzure.Storage.Table.TableEntityAdapter<WebHook>>().Where(filter);
-            var result = await table.ExecuteQueryAsync(query);
-            return result;
+            return await table.ExecuteQueryAsync(query);
         }
 
         public async Task<IEnumerable<WebHook>> GetWebHooks(string eventName)
         {
-            var result = await table.GetAllAsync(eventName);
-            return result;
+            return await table.GetAllAsync(eventName);
         }
 
         public async Task DeleteWebHook(string eventName, Guid id)
