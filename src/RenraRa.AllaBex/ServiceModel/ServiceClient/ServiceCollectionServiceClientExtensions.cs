@@ -37,10 +37,10 @@ namespace RenraRa.AllaBex.ServiceModel.ServiceClient
 
             // api dispatcher 
             // propagates services to application controllers
-            services.Configure<MvcOptions>(e =>
+            services.Configure<MvcOptions>(mvcOptions =>
             {
-                e.Filters.Add<ServiceClientInjector>();
-                e.ModelMetadataDetailsProviders.Add(new ExcludeBindingMetadataProvider(typeof(IServiceClient)));
+                mvcOptions.Filters.Add<ServiceClientInjector>();
+                mvcOptions.ModelMetadataDetailsProviders.Add(new ExcludeBindingMetadataProvider(typeof(IServiceClient)));
             });
 
             // configure request interceptors

@@ -14,8 +14,8 @@ namespace RenraRa.AllaBex.ServiceModel.ServiceClient.Api.Handlers
         protected override async Task HandleResponseAsync(HttpResponseMessage response)
         {
             var problem = await response.ReadProblemDetailsAsync<ApiError>();
-            var error = problem.GetExtension<IEnumerable<ApiError>>("errors");
-            throw new ApiException(problem.Detail, (HttpStatusCode)problem.Status, error, null);
+            var errors = problem.GetExtension<IEnumerable<ApiError>>("errors");
+            throw new ApiException(problem.Detail, (HttpStatusCode)problem.Status, errors, null);
         }
     }
 }
