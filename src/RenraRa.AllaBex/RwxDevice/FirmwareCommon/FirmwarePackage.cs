@@ -175,7 +175,7 @@ public class FirmwarePackage
             cursor.RelativeFlashPositionFromMetadata =
                 (int)allocator.AllocateAbs(cursor.EncryptionSetting, cursor.FlashSize, 0);
             cursor.RelativeFlashPositionFromMetadata =
-                (int)allocator.AbsToRelativeAddress((uint)
+                allocator.AbsToRelativeAddress((uint)
                     cursor.RelativeFlashPositionFromMetadata);
             cursor.Validate();
             int idx2 = list_by_addr.BinarySearch(cursor, range_sort);
@@ -215,18 +215,15 @@ public class FirmwarePackage
             // If signature is not empty, then do signature verification
             if (!metaData.EnvironmentSignature.All(o => o == 0))
             {
-                int tmp =
+                int signature_offset =
                     Marshal.OffsetOf(metaData.GetType(), "EnvironmentSignature")
                         .ToInt32();
-                int signature_length = (BLOCK_SIZE - tmp);
+                int signature_length = (BLOCK_SIZE - signature_offset);
                 int data_length = (BLOCK_SIZE - signature_length);
                 byte[] signature = new byte[signature_length];
                 Array.Copy(raw_bytes, data_length, signature, 0, signature_length);
-                byte[] data = raw_bytes;
-                int offset = data_length;
-                byte[] sig = signature;
                 byte[] key = await signing_client.GetEnvironmentPublicKey();
-                VerifySignature.Verify(data, 0, offset, sig, key);
+                VerifySignature.Verify(raw_bytes, 0, data_length, signature, key);
             }
         }
 
@@ -412,9 +409,9 @@ public class FirmwarePackage
     {
         int data_length = BLOCK_SIZE - 64;
         {
-            byte[] tmp = new byte[data_length];
-            Array.Copy(metadata_table, 0, tmp, 0, data_length);
-            byte[] sig = await signing_client.SignWithEnvironmentKey(tmp);
+            byte[] data_to_sign = new byte[data_length];
+            Array.Copy(metadata_table, 0, data_to_sign, 0, data_length);
+            byte[] sig = await signing_client.SignWithEnvironmentKey(data_to_sign);
             Array.Copy(sig, 0, metadata_table, data_length, 64);
             image_meta_data.EnvironmentSignature = (sig.AsSpan()).ToArray();
             return metadata_table;
@@ -442,7 +439,7 @@ public class FirmwarePackage
         ValidateEntries();
         Partition package = mbr.FindMetadataPartition();
 
-        ret.TryAddSegment(new Segment((ulong)package.StartAddress,
+        ret.TryAddSegment(new Segment(package.StartAddress,
             GetFileMetadataBlockWithoutSignature()));
 
         ulong begin =
@@ -451,7 +448,7 @@ public class FirmwarePackage
         int data_partition_base_offset =
             (int)(mbr.FindImageContentPartition().EndAddress - begin);
 
-        int rel_end_sect_data_par_partition = data_partition_base_offset / 4096;
+        int rel_end_sect_data_par_partition = data_partition_base_offset / (int)FirmwareDefinitions.FLASH_ERASABLE_SECTOR_SIZE;
 
         foreach (var fpe in list_by_addr)
         {
@@ -487,7 +484,7 @@ public class FirmwarePackage
         {
             byte[] content = await SignMetaDataBlock(
                 GetFileMetadataBlockWithoutSignature(), signing_client);
-            ret.TryAddSegment(new Segment((ulong)package.StartAddress, content));
+            ret.TryAddSegment(new Segment(package.StartAddress, content));
         }
 
         ulong begin =
@@ -496,7 +493,7 @@ public class FirmwarePackage
         int data_partition_base_offset =
             (int)(mbr.FindImageContentPartition().EndAddress - begin);
 
-        int rel_end_sect_data_par_partition = data_partition_base_offset / 4096;
+        int rel_end_sect_data_par_partition = data_partition_base_offset / (int)FirmwareDefinitions.FLASH_ERASABLE_SECTOR_SIZE;
 
         foreach (var fpe in list_by_addr)
         {

@@ -426,8 +426,8 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareCommon
             if(Filename == "sdio_slave" || Filename == "esp32_bl" || Filename == "partition-table")
             {
                 Attributes = 1;
-                EncryptionMode = 0x83;
-                KeyIndex = 0x60; //sbl config key
+                EncryptionMode = (byte)FirmwareContentEncryptionMode.AESGCM;
+                KeyIndex = FirmwareContentKeyIndexes.AES_GCM_ENCRYPTION_ID; //sbl config key
                 return;
             }
 
@@ -435,24 +435,24 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareCommon
             {
                 case 0x50495853: //SXIP
                     Attributes = 2;
-                    EncryptionMode = 0x84;
-                    KeyIndex = 0x62; //preloader key
+                    EncryptionMode = (byte)FirmwareContentEncryptionMode.AESOnTheFlyDecryption;
+                    KeyIndex = FirmwareContentKeyIndexes.AES_OTFDEC_ID; //preloader key
                     break;
                 case 0x57464C53: //SLFW
                     Attributes = 1;
-                    EncryptionMode = 0x83;
-                    KeyIndex = 0x60; //sbl config key
+                    EncryptionMode = (byte)FirmwareContentEncryptionMode.AESGCM;
+                    KeyIndex = FirmwareContentKeyIndexes.AES_GCM_ENCRYPTION_ID; //sbl config key
                     break;
                 case 0x58454F4E: //"NOEX"
                     Attributes = 5;
                     //No Cryptography
-                    EncryptionMode = 0x01; // NO encryption at all
-                    KeyIndex = 0x44; //NonEncrypiton 'D'
+                    EncryptionMode = (byte)FirmwareContentEncryptionMode.None; // NO encryption at all
+                    KeyIndex = FirmwareContentKeyIndexes.NO_ENCRYPTION_ID; //NonEncrypiton 'D'
                     break;
                 default:
                     Attributes = 1;
-                    EncryptionMode = 0x83;
-                    KeyIndex = 0x60; //sbl config key
+                    EncryptionMode = (byte)FirmwareContentEncryptionMode.AESGCM;
+                    KeyIndex = FirmwareContentKeyIndexes.AES_GCM_ENCRYPTION_ID; //sbl config key
                     break;
             }
         }
@@ -506,12 +506,12 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareCommon
             switch (EncryptionMode)
             {
                 case 0:
-                case 1:
+                case (byte)FirmwareContentEncryptionMode.None:
                     if (plainText != null)
                         FlashSize = (uint)plainText.Length;
                     break;
-                case 0x84:
-                case 0x83:
+                case (byte)FirmwareContentEncryptionMode.AESOnTheFlyDecryption:
+                case (byte)FirmwareContentEncryptionMode.AESGCM:
                     if (plainText != null)
                         FlashSize = (uint)((plainText.Length + 15) & (~15));
                     break;

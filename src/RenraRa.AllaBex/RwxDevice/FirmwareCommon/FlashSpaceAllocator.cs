@@ -88,7 +88,7 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareCommon
 
         public uint RelativeToAbsAddress(int relAddress)
         {
-            uint absAddress = (uint)((uint)relAddress - contents_offset + space_start_addr);
+            uint absAddress = (uint)relAddress - contents_offset + space_start_addr;
             if (!IsAddrInRange(absAddress)) throw new ArgumentOutOfRangeException(nameof(relAddress), relAddress, "Invalid relative addressin in allocator");
             return absAddress;
         }
