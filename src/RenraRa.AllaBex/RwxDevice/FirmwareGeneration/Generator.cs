@@ -78,8 +78,7 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareGeneration
 
             firmware_package.ReallocateFlashAddress(fsa);
 
-            byte[] image = Serialization.GetData(firmware_package.GetRawPlaintext());
-            return image;
+            return Serialization.GetData(firmware_package.GetRawPlaintext());
         }
     }
 }

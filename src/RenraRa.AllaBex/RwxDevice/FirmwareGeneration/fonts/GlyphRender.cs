@@ -302,8 +302,8 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareGeneration.fonts
                 pixels = new byte[bb_width * bb_height];
                 for (int y = 0; y < bb_height; y++)
                 {
-                    int sstride = (int)(y * stride);
-                    int stride2 = (int)(y * bb_width);
+                    int sstride = y * stride;
+                    int dstride = y * bb_width;
                     if ((sstride & 3) != 0)
                     {
                         throw new InvalidDataException("offset is not aligned to half-word");
@@ -311,7 +311,7 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareGeneration.fonts
                     // extract alpha channel and colapse lines
                     for (int x = 0; x < bb_width; x++)
                     {
-                        pixels[x + stride2] = buffer[sstride + x * 4 + 3];
+                        pixels[x + dstride] = buffer[sstride + x * 4 + 3];
                     }
                 }
             }
@@ -394,7 +394,7 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareGeneration.fonts
                     // prepare new chunk of data
                     SerializedRasterFontRange range = new SerializedRasterFontRange(codePointcur);
                     var cb = range.NumSerializedBytes();
-                    List<SerializedRasterFontGlyphHeader> renderedGranges = new List<SerializedRasterFontGlyphHeader>();
+                    List<SerializedRasterFontGlyphHeader> renderedGlyphs = new List<SerializedRasterFontGlyphHeader>();
                     RenderedGlyph common = null;
 
                     // Add ranges while chunk allows it
@@ -442,8 +442,8 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareGeneration.fonts
                         }
                         range.AddGlyph(glyph);
                         cb += glyphSlice;
-                        renderedGranges.Add(glyph);
-                        if (renderedGranges.Count >= 255)
+                        renderedGlyphs.Add(glyph);
+                        if (renderedGlyphs.Count >= 255)
                         {
                             break; // at most 255 glyphs offsets
                         }
@@ -455,7 +455,7 @@ namespace RenraRa.AllaBex.RwxDevice.FirmwareGeneration.fonts
                     }
                     ranges.Add(range);
 
-                    codePointcur += renderedGranges.Count;
+                    codePointcur += renderedGlyphs.Count;
                 }
             }
         }
