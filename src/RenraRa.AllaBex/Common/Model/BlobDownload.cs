@@ -1,6 +1,6 @@
 namespace RenraRa.AllaBex.Common.Model
 {
-    public  class BlobDownload
+    public class BlobDownload
     {
         public string OriginalName { get; set; }
         public byte[] Content { get; set; }
